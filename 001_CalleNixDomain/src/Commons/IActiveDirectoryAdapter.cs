@@ -1,0 +1,10 @@
+namespace CalleNix.Domain.Commons
+{
+    /// <summary>
+    /// Reports the domain this computer belongs to.
+    /// </summary>
+    public interface IActiveDirectoryAdapter
+    {
+        string GetComputerDomain();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Runtime.InteropServices;
+
+namespace CalleNix.Domain.Commons
+{
+    public interface IOSInformation
+    {
+        OSPlatform GetOsPlatform();
+    }
+}

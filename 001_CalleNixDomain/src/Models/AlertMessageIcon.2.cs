@@ -1,0 +1,11 @@
+namespace CalleNix.Domain.Models;
+
+/// <summary>
+/// Icon shown with an alert message.
+/// </summary>
+public enum AlertMessageIcon
+{
+    Notify,
+    Warning,
+    Block,
+}

@@ -1,0 +1,9 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace CalleNix.Domain.Models;
+
+[ExcludeFromCodeCoverage]
+public class CupsJobResult
+{
+    public bool Cancel { get; set; }
+}

@@ -1,0 +1,73 @@
+namespace CalleNix.Domain.Models.ParserModels;
+
+/// <summary>
+/// Languages types.
+/// </summary>
+public enum LanguageType
+{
+    /// <summary>
+    /// The numbers are explicit and run without gaps from 0 to 60, so reordering members changes
+    /// nothing, and UNKNOWN, being zero, is the default for an unset language.
+    /// </summary>
+    UNKNOWN = 0,
+    PCL3 = 1,
+    PCL4 = 2,
+    PCL5 = 3,
+    PCL6 = 4,
+    PCLX = 5,
+    EMF = 6,
+    EMFW95 = 7,
+    EMFW98 = 8,
+    EMFWNT = 9,
+    EMFW2K = 10,
+    EMFWXP = 11,
+    EMFW3S = 12,
+    LEMF = 13,
+    EMFLX = 14,
+    ESCP = 15,
+    ESCP2 = 16,
+    BJL = 17,
+    PS = 18,
+    PPA1500 = 19,
+    SMART = 20,
+    TXT = 21,
+    TXTLINE = 22,
+    PCLRICOH = 23,
+    PCL3GUI = 24,
+    QPDL = 25,
+    CAPSYL = 26,
+    RPCS = 27,
+    LEXUNI = 28,
+    WCXE = 29,
+    PPA = 30,
+    EJL = 31,
+    PCL5PLO = 32,
+    HBP = 33,
+    ZIMF = 34,
+    ZJStream = 35,
+    RPCR = 36,
+    SPL = 37,
+    LIPS = 38,
+    KGDI = 39,
+    TPDL = 40,
+    KGDI2 = 41,
+    HBPL = 42,
+    GAMF = 43,
+    XL2HB = 44,
+    UFR2LT = 45,
+    DJDE_ERP = 46,
+    HIPERC = 47,
+    DDST = 48,
+    GDI = 49,
+    LIDIL = 50,
+    TXT_80X66 = 51,
+    UFRIILT = 52,
+    PDF = 53,
+    XPS = 54,
+    PMJOURNAL = 55,
+    PRO209 = 56,
+    CANON = 57,
+    VGI = 58,
+    XPIF = 59,
+    RAW = 60
+}

@@ -1,0 +1,11 @@
+namespace CalleNix.Domain.Models.ParserModels;
+
+public enum Orientation
+{
+    /// <summary>
+    /// Zero means unknown.
+    /// </summary>
+    Unknown = 0,
+    Portrait = 1,
+    Landscape = 2
+};

@@ -1,0 +1,12 @@
+namespace CalleNix.Domain.Models;
+
+/// <summary>
+/// Unit in which a quota is counted.
+/// </summary>
+public enum QuotaValueType
+{
+    None,
+    Page,
+    PagesMonoColor,
+    Cost,
+}

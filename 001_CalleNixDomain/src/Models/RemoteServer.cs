@@ -1,0 +1,7 @@
+namespace CalleNix.Domain.Models;
+
+public class RemoteServer
+{
+    public required Uri Address { get; set; }
+    public required string PlatformName { get; set; }
+}

@@ -1,0 +1,10 @@
+namespace CalleNix.Domain.Models;
+
+public enum WinPrintBackendType
+{
+    /// <summary>
+    /// Which Windows backend reported the job.
+    /// </summary>
+    WindowNotify,
+    PrintProcessor
+}

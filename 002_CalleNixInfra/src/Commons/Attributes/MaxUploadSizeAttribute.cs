@@ -1,0 +1,6 @@
+namespace CalleNix.Infra.Commons.Attributes;
+
+[AttributeUsage(AttributeTargets.Method)]
+public class MaxUploadSizeAttribute : Attribute
+{
+}

@@ -1,0 +1,8 @@
+using System.IO;
+
+namespace CalleNix.Infra.Commons;
+
+public interface IFileSystemWatcherFactory
+{
+    FileSystemWatcher Create(string path);
+}

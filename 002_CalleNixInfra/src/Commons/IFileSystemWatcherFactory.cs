@@ -1,0 +1,6 @@
+namespace CalleNix.Infra.Commons;
+
+public interface IFileSystemWatcherFactory
+{
+    FileSystemWatcher Create(string path);
+}

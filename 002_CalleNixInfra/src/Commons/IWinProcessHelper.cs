@@ -1,0 +1,6 @@
+namespace CalleNix.Infra.Commons;
+
+public interface IWinProcessHelper
+{
+    void RestartService();
+}

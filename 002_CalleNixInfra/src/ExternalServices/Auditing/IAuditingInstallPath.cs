@@ -1,0 +1,6 @@
+namespace CalleNix.Infra.ExternalServices.Auditing;
+public interface IAuditingInstallPath
+{
+    void SetInstallPath();
+    void LoadAuditingInfo();
+}

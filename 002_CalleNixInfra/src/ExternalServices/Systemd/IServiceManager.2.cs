@@ -1,0 +1,12 @@
+namespace CalleNix.Infra.ExternalServices.Systemd;
+
+public interface IServiceManager
+{
+    /// <summary>
+    /// The timeout is in milliseconds; callers pass how long to wait for the state change.
+    /// </summary>
+    void StartService(string serviceName, int timeoutMilliseconds);
+    void StopService(string serviceName, int timeoutMilliseconds);
+    void RestartAgent();
+    void StartCupsMonitor();
+}

@@ -1,0 +1,6 @@
+namespace CalleNix.Infra.ExternalServices.UiCaller;
+
+public interface IUiCallerStarter
+{
+    Task StartUiCallerOnAllUsers(CancellationToken cToken);
+}

@@ -1,0 +1,5 @@
+namespace CalleNix.Infra.Native.QtPopUp;
+public interface IQtPopUpCaller
+{
+    Task<string> Call(string popupInput, CancellationToken cToken);
+}

@@ -1,0 +1,6 @@
+namespace CalleNix.Infra.Usb;
+
+public interface IUsbPrinterPauser
+{
+    IDisposable PauseUsbPrinter(string usbPort);
+}

@@ -1,0 +1,6 @@
+namespace CalleNix.Infra.VirtualQueues;
+
+public interface IJwtSecretManager
+{
+    string Secret { get; init; }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using CalleNix.Domain.Commons;
+using CalleNix.Domain.Features.UsbMonitor;
+using Serilog;
+
+namespace CalleNix.Application.BackgroundServices
+{
+    /// <summary>
+    /// Runs USB monitoring every minute, after an initial one minute delay at startup.
+    /// </summary>
+    public class UsbTimeUpdateService : TorrelioBackgroundService
+    {
+        private readonly IUsbMonitorFeature usbMonitorFeature;
+
+        public UsbTimeUpdateService(IUsbMonitorFeature usbMonitorFeature)
+        {
+            this.usbMonitorFeature = usbMonitorFeature;
+        }
+
+        protected override async Task ExecuteInternalAsync(CancellationToken cToken)
+        {
+            await Task.Delay(TimeSpan.FromMinutes(1), cToken);
+            while (!cToken.IsCancellationRequested)
+            {
+                // When the feature reports it cannot run, that minute is skipped and it is checked
+                // again on the next pass.
+                if (await usbMonitorFeature.CanExecute(cToken))
+                {
+                    await usbMonitorFeature.ExecuteFeature(cToken);
+                }
+                await Task.Delay(TimeSpan.FromMinutes(1), cToken);
+            }
+            Log.Debug("UsbTimeUpdateService stopped");
+        }
+    }
+}
