@@ -2,7 +2,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using CalleNix.Domain.Commons;
-using CalleNix.Domain.Commons.IChmod;
+using static CalleNix.Domain.Commons.IChmod;
 
 namespace CalleNix.Domain.Defaults;
 

@@ -4,6 +4,7 @@ using CalleNix.Domain.Commons;
 using CalleNix.Domain.Commons.Contexts;
 using CalleNix.Domain.Defaults;
 using CalleNix.Domain.Models;
+using CalleNix.Domain.Features.Settings;
 using Serilog;
 
 namespace CalleNix.Domain.Features;

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using CalleNix.Domain.Commons;
 using CalleNix.Domain.Commons.Contexts;
 using CalleNix.Domain.Models;
+using CalleNix.Domain.Features.Settings;
 
 namespace CalleNix.Domain.Features;
 

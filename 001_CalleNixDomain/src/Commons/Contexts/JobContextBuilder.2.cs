@@ -3,6 +3,7 @@ using CalleNix.Domain.Commons.Database.Repositories;
 using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.Features.PopUps;
 using CalleNix.Domain.Features.PopUps.Hubs;
+using IPopUpClients = CalleNix.Domain.Features.PopUps.Hubs.IPopUpClients;
 using CalleNix.Domain.Features.PrinterMonitoring;
 using CalleNix.Domain.Features.SecurePrint.LocalSecurePrint;
 using CalleNix.Domain.Features.Settings;

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.Features.Contingency;
 using CalleNix.Domain.Models;
+using CalleNix.Domain.Features.Settings;
 using Serilog;
 using AggregateException = System.AggregateException;
 

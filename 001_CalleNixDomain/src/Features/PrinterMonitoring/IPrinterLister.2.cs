@@ -15,5 +15,5 @@ public interface IPrinterLister
     /// <summary>
     /// Needs enumerated ports and monitors; false means the printer was not loaded.
     /// </summary>
-    bool TryLoadPrinter(WinSpool.PRINTER_INFO_2 printer, List<WinSpool.PORT_INFO_2> localPorts, List<WinSpool.MONITOR_INFO_2> monitors, out EnumeratedPrinter result);
+    bool TryLoadPrinter(Vanara.PInvoke.WinSpool.PRINTER_INFO_2 printer, List<Vanara.PInvoke.WinSpool.PORT_INFO_2> localPorts, List<Vanara.PInvoke.WinSpool.MONITOR_INFO_2> monitors, out EnumeratedPrinter result);
 }

@@ -12,6 +12,7 @@ using CalleNix.Domain.Legacy.Crypto;
 using CalleNix.Domain.Legacy.Models;
 using CalleNix.Domain.Models.Settings;
 using CalleNix.Domain.Web;
+using IHttpClientFactory = CalleNix.Domain.Web.IHttpClientFactory;
 
 namespace CalleNix.Domain.Legacy.ExternalServices
 {

@@ -1,6 +1,7 @@
 using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.Features.PopUps;
 using CalleNix.Domain.Features.PopUps.Hubs;
+using IPopUpClients = CalleNix.Domain.Features.PopUps.Hubs.IPopUpClients;
 using CalleNix.Domain.Legacy.Models;
 using CalleNix.Domain.Models;
 using Serilog;
