@@ -92,4 +92,18 @@ public static class DefaultSettings
     public static int ContingencyTimeout { get; } = 15;
     public static bool EnableContingencyForSharedPrinters { get; } = false;
     public static bool PopUpWithoutReboot { get; } = false;
+    public static bool EnablePrinterOfflineFallback { get; } = EnableContingency;
+    public static bool DisablePublicServerCertificateValidation { get; } = DisableCertificateValidation;
+    public static Uri? PublicAddress { get; } = null;
+    public static int MaxUploadSize { get; } = 100;
+    public static int RateLimitMaxRequestsPerIp { get; } = 100;
+    public static int RateLimitWindow { get; } = 60;
+    public static bool AllowCloudBasedRelease { get; } = false;
+    public static int CloudReleasePrintersCache { get; } = 10;
+    public static bool OnlyReleaserQueues { get; } = false;
+    public static bool ServerWithLegacySupport { get; } = false;
+    public static bool UseProcessIsolation { get; } = false;
+    public static int ReleasedPrintMonitorTime { get; } = 5;
+    public static bool EnableCloudBasedRelease { get; } = false;
+    public static int TokenExpirationTime { get; } = 0;
 }

@@ -32,4 +32,13 @@ public static class GlobalizationConstants
     public const string ContingencyTitleReleaserError = "@@ContingencyTitle";
     public const string ContingencyTitlePrinterError = "@@ContingencyTitlePrinterError";
     public const string ConnectionTestCancellationReason = "@@ConnectionTestCancellationReason";
+    public const string VirtualQueueServerIsOffline = "@@VirtualQueueServerIsOffline";
+    public const string PopUpErrorVirtualQueueNotFound = "@@PopUpErrorVirtualQueueNotFound";
+    public const string PopUpErrorStationIsDeleted = "@@PopUpErrorStationIsDeleted";
+    public const string PopUpErrorStationIsBanned = "@@PopUpErrorStationIsBanned";
+    public const string PopUpErrorStationNotFound = "@@PopUpErrorStationNotFound";
+    public const string PopUpErrorWrongDriver = "@@PopUpErrorWrongDriver";
+    public const string PopUpErrorTooManyRequests = "@@PopUpErrorTooManyRequests";
+    public const string PopUpErrorFileSizeExceededLimits = "@@PopUpErrorFileSizeExceededLimits";
+    public const string PopUpErrorGenericVirtualQueuesFailure = "@@PopUpErrorGenericVirtualQueuesFailure";
 }

@@ -8,4 +8,5 @@ public enum AlertMessageIcon
     Notify,
     Warning,
     Block,
+    Confirmation,
 }

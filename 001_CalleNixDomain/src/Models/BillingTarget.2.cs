@@ -9,4 +9,6 @@ public enum BillingTarget
     Private,
     Corporate,
     Account,
+    Counter,
+    Insert,
 }

@@ -1,10 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+
 namespace CalleNix.Domain.Models;
 
 #nullable disable
 
 /// <summary>
-/// User properties returned by the host with an authentication result.
+/// User properties the host returns with an authentication result; no member is read yet.
 /// </summary>
+[ExcludeFromCodeCoverage]
 public class HostUserProperties
 {
 }

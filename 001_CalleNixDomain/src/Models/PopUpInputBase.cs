@@ -8,6 +8,9 @@ namespace CalleNix.Domain.Models;
 public abstract class PopUpInputBase
 {
     public InterfaceType Type { get; set; }
+    public string PrinterName { get; set; } = string.Empty;
+    public string JobTitle { get; set; } = string.Empty;
+    public int PopUpExpiration { get; set; }
 
     protected PopUpInputBase(InterfaceType type) => Type = type;
 }

@@ -33,7 +33,7 @@ public static class DatabaseExtensions
                 // CreateDbConnection.
                 switch (databaseSettings.CurrentValue.DatabaseType)
                 {
-                    case DatabaseType.Postgres:
+                    case DatabaseType.PostgreSQL:
                         options.UseNpgsql(databaseConnection);
                         break;
                 }
@@ -69,7 +69,7 @@ public static class DatabaseExtensions
 
             DbConnection databaseConnection = databaseSettings.DatabaseType switch
             {
-                DatabaseType.Postgres => new NpgsqlConnection(connection),
+                DatabaseType.PostgreSQL => new NpgsqlConnection(connection),
                 _ => throw new DatabaseConfigurationException("Invalid database type, unable to establish a database connection.")
             };
 

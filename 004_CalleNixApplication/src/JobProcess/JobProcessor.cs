@@ -62,7 +62,7 @@ public class JobProcessor : IJobProcessor
     public async Task<JobResult> ProcessJob(PrintJob job, CancellationToken cToken)
     {
         job.TimeAtProcessing = DateTime.Now;
-        var result = JobResult.Ok;
+        var result = JobResult.Success;
 
         try
         {
@@ -134,6 +134,6 @@ public class JobProcessor : IJobProcessor
         await postProcessStep.ExecuteStep(job, cToken);
 
         JobContext.Logger.Debug("Finished processing job");
-        return JobResult.Ok;
+        return JobResult.Success;
     }
 }

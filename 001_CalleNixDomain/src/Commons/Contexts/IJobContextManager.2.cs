@@ -20,5 +20,6 @@ public enum JobResult
     Blocked,
     Error,
     UserCanceled,
-    Redirected
+    Redirected,
+    OfflinePrinter
 }

@@ -115,5 +115,7 @@ public enum ErrorCodes
 
     //Invalid server certificate
     InvalidServerSslCertificate,
+    //Virtual queue is already associated with this print queue
+    VirtualQueueAlreadyAssociatedWithThisPrintQueue,
 
 }

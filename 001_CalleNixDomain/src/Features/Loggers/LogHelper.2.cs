@@ -47,7 +47,7 @@ public partial class LogHelper(IOptionsMonitor<ToolSettings> settings, IRuntimeH
 
                 // A level at or above NONE, or no path, leaves both loggers closed, so logging is
                 // off.
-                if (logSettings.TraceLevel >= ToolSettings.TraceLevels.NONE ||
+                if (logSettings.TraceLevel >= ToolSettings.TraceLevels.OFF ||
                     string.IsNullOrWhiteSpace(logSettings.TracePath))
                     return;
 
@@ -131,7 +131,7 @@ public partial class LogHelper(IOptionsMonitor<ToolSettings> settings, IRuntimeH
         try
         {
             var logSettings = GetLogSettings();
-            if (logSettings.TraceLevel >= ToolSettings.TraceLevels.NONE ||
+            if (logSettings.TraceLevel >= ToolSettings.TraceLevels.OFF ||
                 string.IsNullOrWhiteSpace(logSettings.TracePath))
                 return;
 

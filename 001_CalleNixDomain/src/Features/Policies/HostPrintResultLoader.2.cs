@@ -112,7 +112,7 @@ public static class HostPrintResultLoader
                     job.Policies.AlertMessages.Add(Defaults.GlobalizationConstants.JobConvertedToDuplex);
                 }
             }
-            else if (actionType == HostActionType.Watermark && ValidateSecurityTagLang(job))
+            else if (actionType == HostActionType.ApplySecureTag && ValidateSecurityTagLang(job))
             {
                 job.Policies.ApplySecurityTag = true;
                 if (action.Action.Notify > 0)

@@ -1,4 +1,5 @@
 using CalleNix.Domain.Commons.Contexts;
+using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.Models;
 using CalleNix.Domain.Models.Settings.Host;
 using System.Text.Json;
@@ -41,7 +42,7 @@ public class AlertPopUp : IAlertPopUp
         var quotas = GetQuotas(job);
         // Quotas are left out when they are disabled, unless the quota type is None. The check
         // reads the quota picked by GetQuotas, while the Shared test below reads job.Quotas.
-        if (!quotas.Enabled && quotas.QuotaType != CalleNix.Domain.Models.Settings.Host.QuotaType.None)
+        if (!quotas.Enabled && quotas.QuotaType != QuotaValueType.None)
             return;
 
         // With shared quotas the balance is not shown, so Quotas and QuotaType stay unset on the

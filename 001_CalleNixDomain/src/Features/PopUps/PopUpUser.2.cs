@@ -16,7 +16,7 @@ public class PopUpUser : IPopUpUser
     public string Address { get; }
     public bool Legacy => false;
 
-    public PopUpUser(string connectionId, string userName, string domainName, string machineName, string address, ISingleClientProxy client)
+    public PopUpUser(string connectionId, string userName, string domainName, string machineName, string address, ISingleClientProxy client = null)
     {
         ConnectionId = connectionId;
         UserName = userName;
@@ -70,7 +70,7 @@ public class PopUpUser : IPopUpUser
             if (popupResult == null)
                 throw new JobProcessException("Auth PopUp result is null");
 
-            if (popupResult.UserAction is not UserAction.Accept and not UserAction.Retain)
+            if (popupResult.UserAction is not UserAction.Ok and not UserAction.Retain)
                 throw new UserCanceledException($"Job canceled. User action: {popupResult.UserAction}");
 
             return popupResult;

@@ -20,7 +20,7 @@ public class ReleaserOfflinePopUp : IReleaserOfflinePopUp
         try
         {
             var inputs = new AlertPopUpInput();
-            inputs.LoadJobInfo(job, addFingerprintInJobUrl: false);
+            inputs.LoadJobInfo(job, false, false);
             inputs.BlockType = BlockType.NotBlocked;
             inputs.AlertMessages.Clear();
             inputs.AlertMessages.Add(GlobalizationConstants.SecurePrintOffline);

@@ -50,7 +50,7 @@ public class SessionMemoryCache : ISessionMemoryCache
         {
             // A copy is returned so callers cannot change the cached entry outside the lock; a
             // missing session yields a fresh default value.
-            return this.cache.GetValueOrDefault(sessionId, new SessionMemoryCachedValue()).Clone();
+            return (SessionMemoryCachedValue)this.cache.GetValueOrDefault(sessionId, new SessionMemoryCachedValue()).Clone();
         }
     }
 

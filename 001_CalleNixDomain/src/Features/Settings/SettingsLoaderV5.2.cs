@@ -212,7 +212,7 @@ namespace CalleNix.Domain.Features.Settings
             job.SessionMemory.Enabled = true;
             job.SessionMemory.TimerApp = TimeSpan.FromSeconds(cs.SessionMemory.TimerApp);
             // Any rule other than "exclude" selects ExcludeInclude.
-            job.SessionMemory.Behavior = cs.SessionMemory.FilterAppRule == "exclude" ? MemorySessionTypes.Exclude : MemorySessionTypes.ExcludeInclude;
+            job.SessionMemory.Behavior = cs.SessionMemory.FilterAppRule == "exclude" ? MemorySessionTypes.Exclude : MemorySessionTypes.Include;
 
             if (!string.IsNullOrEmpty(cs.SessionMemory.FilterAppList))
             {

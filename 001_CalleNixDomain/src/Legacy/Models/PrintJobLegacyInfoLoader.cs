@@ -38,7 +38,7 @@ namespace CalleNix.Domain.Legacy.Models
             printJob.MonoPages = legacyJob.MonoPages;
             printJob.ColorPages = legacyJob.ColorPages;
             printJob.UserInfo.Domain = legacyJob.Domain;
-            printJob.UserInfo.DomainType = isForcedLocal ? DomainType.Local : DomainType.AD;
+            printJob.UserInfo.DomainType = isForcedLocal ? DomainType.Local : DomainType.Network;
             printJob.UserInfo.Name = legacyJob.User;
             printJob.UserName = legacyJob.User;
             printJob.JobTitle = legacyJob.JobName;
@@ -58,7 +58,7 @@ namespace CalleNix.Domain.Legacy.Models
             printJob.LastPageIsColor = legacyJob.LastPageColor == 1;
             // Blocked alone is not enough. The job counts as blocked only when Blocked is 1 and
             // CancelID is positive, and line 306 uses the same test for PolicyAllowance.
-            printJob.Policies.BlockReason = (legacyJob.Blocked == 1 && legacyJob.CancelID > 0) ? BlockType.Policy : BlockType.None;
+            printJob.Policies.BlockReason = (legacyJob.Blocked == 1 && legacyJob.CancelID > 0) ? BlockType.BlockedByPolicy : BlockType.None;
             printJob.Language = (LanguageType)legacyJob.FileType;
             printJob.MultiUp = legacyJob.Multiup;
             printJob.OfflineMode = legacyJob.OfflineMode;
@@ -67,7 +67,7 @@ namespace CalleNix.Domain.Legacy.Models
             // disabled.
             printJob.Policies.SavingPercentage = legacyJob.EcoTonerEconomy;
             printJob.Policies.InjectPjlUser = legacyJob.ShouldInjectPjlUser;
-            printJob.Policies.PolicyAllowance = (legacyJob.Blocked == 1 && legacyJob.CancelID > 0) ? PolicyAllowance.Cancel : PolicyAllowance.NoPolicyApplied;
+            printJob.Policies.PolicyAllowance = (legacyJob.Blocked == 1 && legacyJob.CancelID > 0) ? PolicyAllowance.Denied : PolicyAllowance.Allowed;
 
             // Fixed to default
             printJob.Settings.EnablePrinterOfflineFallback = false;

@@ -52,7 +52,7 @@ public class DatabaseSettings
         // empty string, so callers receive "" rather than an exception for an unsupported type.
         return DatabaseType switch
         {
-            DatabaseType.Postgres => BuildPostgresConnectionString(additionalOptions),
+            DatabaseType.PostgreSQL => BuildPostgresConnectionString(additionalOptions),
             _ => string.Empty
         };
     }

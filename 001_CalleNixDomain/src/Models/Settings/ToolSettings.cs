@@ -43,6 +43,11 @@ public class ToolSettings
         ERROR,
 
         /// <summary>
+        ///     Service logs only, no job logs
+        /// </summary>
+        SERVICE,
+
+        /// <summary>
         ///     Disable tracing
         /// </summary>
         OFF

@@ -104,9 +104,9 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
                 // they are billed and released.
                 if (!ignoredJobValidator.ValidateJobException(printJob))
                     result = await jobProcessor.ProcessJob(printJob, cToken);
-                else result = JobResult.Ok;
+                else result = JobResult.Success;
 
-                if (result == JobResult.Ok)
+                if (result == JobResult.Success)
                 {
                     billingFeature.ConfirmBilling(printJob.JobId);
                 }
@@ -123,7 +123,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
             }, cToken);
 
             // Deletion runs after the job context has returned, outside RunOnJobContext.
-            if (result != JobResult.Ok)
+            if (result != JobResult.Success)
             {
                 jobDeleter.DeleteJob(printJob.JobId);
                 return;

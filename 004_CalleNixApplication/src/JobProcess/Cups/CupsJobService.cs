@@ -44,7 +44,7 @@ public class CupsJobService : ICupsJobService
 
         // Ignored jobs are reported as Ok without running the processor, and post-processing still
         // runs for them.
-        var result = !ignoredJobValidator.ValidateJobException(printJob) ? await jobProcessor.ProcessJob(printJob, cToken) : JobResult.Ok;
+        var result = !ignoredJobValidator.ValidateJobException(printJob) ? await jobProcessor.ProcessJob(printJob, cToken) : JobResult.Success;
         cupsJobPostProcess.PostProcess(printJob, result, cToken);
         return result;
     }
@@ -55,7 +55,7 @@ public class CupsJobService : ICupsJobService
 
         cupsJobPreProcess.PreProcess(printJob);
 
-        var result = !ignoredJobValidator.ValidateJobException(printJob) ? await jobProcessor.ProcessJob(printJob, cToken) : JobResult.Ok;
+        var result = !ignoredJobValidator.ValidateJobException(printJob) ? await jobProcessor.ProcessJob(printJob, cToken) : JobResult.Success;
         // Released jobs differ only in post-processing, which also receives the release request
         // input.
         cupsJobPostProcess.PostProcessReleasedJob(printJob, input, result, cToken);

@@ -65,7 +65,7 @@ public class WinJobService : IWinJobService
 
         var result = await jobContextManager.RunOnJobContext(printJob, async () =>
         {
-            JobResult result = JobResult.Ok;
+            JobResult result = JobResult.Success;
             // Ignored jobs skip processing and keep the Ok result, so they still reach the billing
             // confirmation below.
             if (!ignoredJobValidator.ValidateJobException(printJob))
@@ -75,7 +75,7 @@ public class WinJobService : IWinJobService
                     : await jobProcessor.ProcessJob(printJob, cToken);
             }
 
-            if (result == JobResult.Ok)
+            if (result == JobResult.Success)
             {
                 if (printJob.SecurePrint.IsRetainedByHttp)
                 {
@@ -106,7 +106,7 @@ public class WinJobService : IWinJobService
 
         // Every non-Ok result, including redirection, deletes the spooled job and any companion
         // XPS job.
-        if (result != JobResult.Ok)
+        if (result != JobResult.Success)
         {
             jobDeleter.DeleteJob(jobId.ToString());
 

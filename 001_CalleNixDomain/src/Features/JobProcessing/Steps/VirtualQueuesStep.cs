@@ -54,7 +54,7 @@ public class VirtualQueuesStep(
             if (result.IsSuccess) return true;
             if (result.GetError() is ErrorCodes.StationIsDeleted or ErrorCodes.VirtualQueueNotFound)
             {
-                mappedQueuesService.UnmapVirtualQueue(job.MappedVirtualQueue.VirtualQueueId).ContinueWith(_ => { });
+                mappedQueuesService.UnmapVirtualQueue(job.MappedVirtualQueue.VirtualQueueId, CancellationToken.None).ContinueWith(_ => { });
             }
             else if (result.GetError() == ErrorCodes.VirtualQueueServerIsOffline)
             {

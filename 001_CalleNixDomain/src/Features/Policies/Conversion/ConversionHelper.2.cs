@@ -234,7 +234,7 @@ public partial class ConversionHelper(IFile file, IFileSystem fileSystem, IBilli
         bool noUserActionMono = policies.ConvertToMono && !policies.MonoRequiresUserAction;
         bool noUserActionDuplex = policies.ConvertToDuplex && !policies.DuplexRequiresUserAction;
 
-        PopUpResult? alertPopUpResult = await this.alertPopUp.Show(job, showMono: true, noUserActionMono, noUserActionDuplex, cToken);
+        PopUpResult? alertPopUpResult = await this.alertPopUp.Show(job, includeConversion: true, noUserActionMono, noUserActionDuplex, cToken);
 
         if (alertPopUpResult == null)
         {

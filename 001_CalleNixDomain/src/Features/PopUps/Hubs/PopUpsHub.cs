@@ -74,7 +74,7 @@ public class PopUpsHub : Hub
         if (!Guid.TryParse(virtualQueueId, out var id))
             return;
 
-        await mappedQueuesService.UnmapVirtualQueue(id);
+        await mappedQueuesService.UnmapVirtualQueue(id, CancellationToken.None);
     }
 
     public async Task AddQueueToContingencyCache(string printerName, string networkAddress)

@@ -70,7 +70,7 @@ namespace CalleNix.Domain.Legacy.PopUps.ServerSide
             {
                 using CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(5));
                 // Blocks the caller for up to five seconds waiting on the probe.
-                PrintServerConfigurationResponse? resp = agentHttpClient.IsPrintServer(host, cts.Token).Result;
+                RemoteServer? resp = agentHttpClient.IsPrintServer(host, cts.Token).Result;
 
                 // Any non-null configuration reply marks the host as a newer agent; errors and
                 // timeouts count as legacy.

@@ -1,3 +1,4 @@
+// Namespaces that files import but whose members they don't use yet; declared here so the imports resolve.
 namespace CalleNix.Domain.Helpers { }
 namespace CalleNix.Domain.Commons.Utils { }
 namespace CalleNix.Domain.Commons.StaticUtils { }
