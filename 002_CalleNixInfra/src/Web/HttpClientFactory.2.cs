@@ -12,7 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace CalleNix.Infra.Web;
 
-public class HttpClientFactory : IHttpClientFactory
+public class HttpClientFactory : Domain.Web.IHttpClientFactory
 {
     private readonly IOptionsMonitor<ProxySettings> proxySettings;
     private readonly IProxyKeyring proxyKeyring;

@@ -18,7 +18,7 @@ public class CupsPortUtils : IPortUtils
         this.cupsPrinterDnssdFinder = cupsPrinterDnssdFinder;
     }
 
-    public TcpIpPrinterPort? GetTcpIpPrinterPort(List<string> printerPorts, List<WinSpool.PORT_INFO_2> localPorts, List<WinSpool.MONITOR_INFO_2> monitors)
+    public TcpIpPrinterPort? GetTcpIpPrinterPort(List<string> printerPorts, List<Vanara.PInvoke.WinSpool.PORT_INFO_2> localPorts, List<Vanara.PInvoke.WinSpool.MONITOR_INFO_2> monitors)
     {
         throw new NotSupportedException();
     }

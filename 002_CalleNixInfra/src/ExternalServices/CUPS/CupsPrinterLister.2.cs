@@ -141,7 +141,7 @@ public class CupsPrinterLister : IPrinterLister
         }
     }
 
-    public bool TryLoadPrinter(WinSpool.PRINTER_INFO_2 printer, List<WinSpool.PORT_INFO_2> localPorts, List<WinSpool.MONITOR_INFO_2> monitors, out EnumeratedPrinter? result)
+    public bool TryLoadPrinter(Vanara.PInvoke.WinSpool.PRINTER_INFO_2 printer, List<Vanara.PInvoke.WinSpool.PORT_INFO_2> localPorts, List<Vanara.PInvoke.WinSpool.MONITOR_INFO_2> monitors, out EnumeratedPrinter? result)
     {
         throw new NotSupportedException();
     }

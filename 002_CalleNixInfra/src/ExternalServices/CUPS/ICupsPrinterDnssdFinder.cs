@@ -5,5 +5,5 @@ namespace CalleNix.Infra.ExternalServices.CUPS;
 public interface ICupsPrinterDnssdFinder
 {
     // Tries to return dnssd device IP, if contains
-    Task<(string name, Uri uri)?> GetDevicesFromDnssd(string rawUri);
+    Task<(string originalUri, Uri? resolvedUri)?> GetDevicesFromDnssd(string rawUri);
 }

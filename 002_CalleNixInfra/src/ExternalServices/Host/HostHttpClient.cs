@@ -6,7 +6,7 @@ using CalleNix.Domain.ExternalServices.Host;
 using CalleNix.Domain.Models;
 using CalleNix.Domain.Models.Settings;
 using CalleNix.Domain.Models.Settings.Host;
-using CalleNix.Infra.Web;
+using CalleNix.Domain.Web;
 using Newtonsoft.Json;
 using Refit;
 using Serilog;

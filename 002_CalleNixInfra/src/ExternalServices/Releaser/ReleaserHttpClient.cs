@@ -1,6 +1,6 @@
 using Refit;
 using Microsoft.Extensions.Options;
-using CalleNix.Infra.Web;
+using CalleNix.Domain.Web;
 using System.Text.Json;
 using CalleNix.Domain.Commons.Contexts;
 using CalleNix.Domain.Models.ReleaserModels;
@@ -79,6 +79,28 @@ public class ReleaserHttpClient : IReleaserHttpClient
         // Same success rule as AddDocument_v2: a success status and a non-null body.
         if (result.IsSuccessStatusCode && result.Content != null)
             return result.Content;
+
+        throw result.Error;
+    }
+
+    public async Task<bool> AddServerDocument(ServerSecurePrintInput input, CancellationToken cToken = default)
+    {
+        JobContext.Logger.Debug("Request POST /JalvaTec/torrelioPrint/Releaser/ServerRetention/AddDocument");
+
+        var httpSettings = new HttpClientSettings
+        {
+            Address = toolSettings.CurrentValue.ReleaserAddress,
+            DisableCertificateValidation = agentSettings.CurrentValue.DisableCertificateValidation,
+            EnableProxy = agentSettings.CurrentValue.EnableProxy
+        };
+
+        var client = httpClientFactory.GetInstance<IReleaserRefitClient>(httpSettings);
+        var result = await client.AddServerDocument(input, cToken);
+
+        JobContext.Logger.Debug("Response {0} for POST /JalvaTec/torrelioPrint/Releaser/ServerRetention/AddDocument", result.StatusCode);
+
+        if (result.IsSuccessStatusCode)
+            return true;
 
         throw result.Error;
     }

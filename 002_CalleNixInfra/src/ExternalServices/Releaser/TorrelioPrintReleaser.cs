@@ -74,4 +74,10 @@ public class TorrelioPrintReleaser : ITorrelioPrintReleaser
         job.SecurePrint.IsRetainedLocally = false;
         return await releaserHttpClient.DeleteDocument(param, cToken);
     }
+
+    public async Task AddServerJobToCatalog(PrintJob job, CancellationToken cToken)
+    {
+        JobContext.Logger.Debug("Adding job to TORRELIO Print Releaser's server catalog");
+        await releaserHttpClient.AddServerDocument(ServerSecurePrintInput.CreateFromJob(job), cToken);
+    }
 }

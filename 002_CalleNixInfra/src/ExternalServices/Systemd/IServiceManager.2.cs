@@ -5,8 +5,8 @@ public interface IServiceManager
     /// <summary>
     /// The timeout is in milliseconds; callers pass how long to wait for the state change.
     /// </summary>
-    void StartService(string serviceName, int timeoutMilliseconds);
-    void StopService(string serviceName, int timeoutMilliseconds);
+    void StartService(string serviceName, int timeoutMilliseconds = 30000);
+    void StopService(string serviceName, int timeoutMilliseconds = 30000);
     void RestartAgent();
     void StartCupsMonitor();
 }

@@ -2,6 +2,8 @@ using Newtonsoft.Json;
 using CalleNix.Domain.Commons;
 using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.ExternalServices.WinSpool;
+using IPortUtils = CalleNix.Domain.Commons.IPortUtils;
+using IWinPrinterManager = CalleNix.Domain.Commons.IWinPrinterManager;
 using CalleNix.Domain.Models;
 using CalleNix.Infra.Native.PortManager;
 using Serilog;

@@ -1,6 +1,7 @@
 using CalleNix.Domain.Commons;
 using CalleNix.Domain.ExternalServices.WinRegistry;
 using CalleNix.Domain.ExternalServices.WinSpool;
+using IPortUtils = CalleNix.Domain.Commons.IPortUtils;
 using CalleNix.Domain.Features.PrinterMonitoring;
 using CalleNix.Domain.Models;
 using Serilog;

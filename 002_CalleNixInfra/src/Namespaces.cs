@@ -1,0 +1,3 @@
+// Namespaces that files import but whose members they don't use yet; declared here so the imports resolve.
+namespace CalleNix.Domain.Commons.Extensions { }
+namespace CalleNix.Domain.Commons.DataEventArgs { }
