@@ -103,6 +103,7 @@ public static partial class WinSpool
     [Flags]
     public enum PRINTER_CHANGE : uint
     {
+        PRINTER_CHANGE_PRINTER = 0x000000FF,
         PRINTER_CHANGE_ADD_JOB = 0x00000100,
     }
 

@@ -23,5 +23,8 @@ public interface IChmod
         OtherRead = 4,
         OtherWrite = 2,
         OtherExecute = 1,
+        UserReadAndWrite = UserRead | UserWrite,
+        User_ReadWriteExecute = UserRead | UserWrite | UserExecute,
+        _0755 = User_ReadWriteExecute | GroupRead | GroupExecute | OtherRead | OtherExecute,
     }
 }

@@ -41,4 +41,5 @@ public static class GlobalizationConstants
     public const string PopUpErrorTooManyRequests = "@@PopUpErrorTooManyRequests";
     public const string PopUpErrorFileSizeExceededLimits = "@@PopUpErrorFileSizeExceededLimits";
     public const string PopUpErrorGenericVirtualQueuesFailure = "@@PopUpErrorGenericVirtualQueuesFailure";
+    public const string JobTitleEmpty = "@@JobTitleEmpty";
 }

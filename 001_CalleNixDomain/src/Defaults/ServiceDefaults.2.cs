@@ -163,6 +163,7 @@ public static class ServiceDefaults
     public static string Lp => "/usr/bin/lp";
     public static string LpAdmin => "/usr/sbin/lpadmin";
     public static string Systemctl => "/usr/bin/systemctl";
+    public static string TorrelioIppTools => "/usr/lib/torrelio-print-agent/torrelio-ipp-tools";
 
     /// <summary>
     /// chown sits in a different directory on Linux and macOS, so this one does check the platform.

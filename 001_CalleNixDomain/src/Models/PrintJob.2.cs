@@ -17,6 +17,8 @@ namespace CalleNix.Domain.Models;
 
 public class PrintJob : ICloneable
 {
+	public const string WINPRINTER_RAW_DATATYPE = "RAW";
+
 	[Required]
 	public string JobId { get; set; } = string.Empty;
 	[Required] 

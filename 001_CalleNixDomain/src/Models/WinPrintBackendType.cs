@@ -6,5 +6,6 @@ public enum WinPrintBackendType
     /// Which Windows backend reported the job.
     /// </summary>
     WindowNotify,
-    PrintProcessor
+    PrintProcessor,
+    Localspl
 }

@@ -72,6 +72,6 @@ public class DatabaseConnectionTest(IKeyring keyring, IOptionsMonitor<DatabaseSe
 
 		// The message is empty; callers identify the failure by the ErrorCode metadata.
 		return Result.Fail(new Error("")
-			.WithMetadata("ErrorCode", ErrorCodes.CannotConnectToDatabase));
+			.WithMetadata("ErrorCode", ErrorCodes.DatabaseConnectionTestFailed));
 	}
 }

@@ -117,5 +117,7 @@ public enum ErrorCodes
     InvalidServerSslCertificate,
     //Virtual queue is already associated with this print queue
     VirtualQueueAlreadyAssociatedWithThisPrintQueue,
+    //Failed to delete a local print queue
+    DeleteLocalQueueFail,
 
 }

@@ -7,7 +7,7 @@ public interface IWinSpoolAdapter
 {
     List<PORT_INFO_2> EnumPorts();
 
-    List<PRINTER_INFO_2> EnumPrinters(PRINTER_ENUM Flags, string Name);
+    List<PRINTER_INFO_2> EnumPrinters(PRINTER_ENUM Flags, string Name = null);
 
     List<MONITOR_INFO_2>  EnumMonitors();
 

@@ -65,7 +65,7 @@ public class AgentHttpClient : IAgentHttpClient
         // must catch the Refit error or the exception raised here for a null body.
         if (!apiRes.IsSuccessStatusCode || apiRes.Content == null)
         {
-            throw apiRes.Error ?? new InfraException("IsPrintServer returned null");
+            throw apiRes.Error ?? (Exception)new InfraException("IsPrintServer returned null");
         }
 
         return apiRes.Content;
@@ -89,11 +89,11 @@ public class AgentHttpClient : IAgentHttpClient
                 .RegisterUserStation(input, cToken);
             if (!apiRes.IsSuccessStatusCode)
             {
-                ServerLog.Error("POST /api/v1/virtual-queues/register failed with status code {0}: {1}", apiRes.StatusCode, apiRes.Error?.Content);
+                ServerLog.Error("POST /api/v1/virtual-queues/register failed with status code {0}: {1}", apiRes.StatusCode, (apiRes.Error as ApiException)?.Content);
                 // A JSON error body from the server wins over the status code, so its own code and
                 // description reach the caller; the status checks below apply only when the body
                 // is missing or not parseable.
-                if (apiRes.Error != null && apiRes.Error.Content.TryParseJson(out ApiErrorResult? errorResult))
+                if (apiRes.Error is ApiException apiError && apiError.Content.TryParseJson(out ApiErrorResult? errorResult))
                 {
                     return GetError(errorResult!);
                 }
@@ -101,20 +101,20 @@ public class AgentHttpClient : IAgentHttpClient
                 // bad token from a denied permission.
                 if (apiRes.StatusCode == System.Net.HttpStatusCode.Unauthorized || apiRes.StatusCode == System.Net.HttpStatusCode.Forbidden)
                 {
-                    return GetError(ErrorCodes.APIAuthorizationFailed);
+                    return GetError(ErrorCodes.VirtualQueueAccessDenied);
                 }
                 else if (apiRes.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
                 {
-                    return GetError(ErrorCodes.ApiTooManyRequest);
+                    return GetError(ErrorCodes.TooManyRequests);
                 }
-                return GetError(ErrorCodes.RequestError);
+                return GetError(ErrorCodes.Unknown);
             }
             // A success status with no body is still treated as a failure, because the caller
             // expects a string back.
             if (apiRes.Content == null)
             {
                 ServerLog.Error("POST /api/v1/virtual-queues/register failed: Null API response");
-                return GetError(ErrorCodes.RequestError);
+                return GetError(ErrorCodes.Unknown);
             }
             return apiRes.Content;
         }
@@ -126,9 +126,9 @@ public class AgentHttpClient : IAgentHttpClient
             // error.
             if (ex is HttpRequestException { HttpRequestError: HttpRequestError.SecureConnectionError })
             {
-                return GetError(ErrorCodes.TLSConnectionError);
+                return GetError(ErrorCodes.InvalidServerSslCertificate);
             }
-            return GetError(ErrorCodes.ConnectionError);
+            return GetError(ErrorCodes.VirtualQueueServerIsOffline);
         }
     }
 
@@ -148,20 +148,20 @@ public class AgentHttpClient : IAgentHttpClient
                 .UnregisterVirtualQueue(cToken);
             if (!apiRes.IsSuccessStatusCode)
             {
-                ServerLog.Error("POST /api/v1/virtual-queues/unregister failed with status code {0}: {1}", apiRes.StatusCode, apiRes.Error?.Content);
-                if (apiRes.Error != null && apiRes.Error.Content.TryParseJson(out ApiErrorResult? errorResult))
+                ServerLog.Error("POST /api/v1/virtual-queues/unregister failed with status code {0}: {1}", apiRes.StatusCode, (apiRes.Error as ApiException)?.Content);
+                if (apiRes.Error is ApiException apiError && apiError.Content.TryParseJson(out ApiErrorResult? errorResult))
                 {
                     return GetError(errorResult!);
                 }
                 if (apiRes.StatusCode == System.Net.HttpStatusCode.Unauthorized || apiRes.StatusCode == System.Net.HttpStatusCode.Forbidden)
                 {
-                    return GetError(ErrorCodes.APIAuthorizationFailed);
+                    return GetError(ErrorCodes.VirtualQueueAccessDenied);
                 }
                 else if (apiRes.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
                 {
-                    return GetError(ErrorCodes.ApiTooManyRequest);
+                    return GetError(ErrorCodes.TooManyRequests);
                 }
-                return GetError(ErrorCodes.RequestError);
+                return GetError(ErrorCodes.Unknown);
             }
             return Result.Ok();
         }
@@ -170,9 +170,9 @@ public class AgentHttpClient : IAgentHttpClient
             ServerLog.Error(ex, "POST /api/v1/virtual-queues/unregister failed");
             if (ex is HttpRequestException { HttpRequestError: HttpRequestError.SecureConnectionError })
             {
-                return GetError(ErrorCodes.TLSConnectionError);
+                return GetError(ErrorCodes.InvalidServerSslCertificate);
             }
-            return GetError(ErrorCodes.ConnectionError);
+            return GetError(ErrorCodes.VirtualQueueServerIsOffline);
         }
     }
 
@@ -195,24 +195,24 @@ public class AgentHttpClient : IAgentHttpClient
                 // This logs the response content rather than the error body that the other methods
                 // log.
                 ServerLog.Error("GET /api/v1/virtual-queues/driver failed with status code {0}: {1}", apiRes.StatusCode, apiRes.Content);
-                if (apiRes.Error != null && apiRes.Error.Content.TryParseJson(out ApiErrorResult? errorResult))
+                if (apiRes.Error is ApiException apiError && apiError.Content.TryParseJson(out ApiErrorResult? errorResult))
                 {
                     return GetError(errorResult!);
                 }
                 if (apiRes.StatusCode == System.Net.HttpStatusCode.Unauthorized || apiRes.StatusCode == System.Net.HttpStatusCode.Forbidden)
                 {
-                    return GetError(ErrorCodes.APIAuthorizationFailed);
+                    return GetError(ErrorCodes.VirtualQueueAccessDenied);
                 }
                 else if (apiRes.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
                 {
-                    return GetError(ErrorCodes.ApiTooManyRequest);
+                    return GetError(ErrorCodes.TooManyRequests);
                 }
-                return GetError(ErrorCodes.RequestError);
+                return GetError(ErrorCodes.Unknown);
             }
             if (apiRes.Content == null)
             {
                 ServerLog.Error("GET /api/v1/virtual-queues/driver failed: Null API response");
-                return GetError(ErrorCodes.RequestError);
+                return GetError(ErrorCodes.Unknown);
             }
             return apiRes.Content;
         }
@@ -223,13 +223,13 @@ public class AgentHttpClient : IAgentHttpClient
             // here reaches the caller instead of becoming an error result.
             if (ex.HttpRequestError == HttpRequestError.SecureConnectionError)
             {
-                return GetError(ErrorCodes.TLSConnectionError);
+                return GetError(ErrorCodes.InvalidServerSslCertificate);
             }
             else if (ex.InnerException is SocketException)
             {
-                return GetError(ErrorCodes.ConnectionError);
+                return GetError(ErrorCodes.VirtualQueueServerIsOffline);
             }
-            return GetError(ErrorCodes.RequestError);
+            return GetError(ErrorCodes.Unknown);
         }
     }
 
@@ -249,20 +249,20 @@ public class AgentHttpClient : IAgentHttpClient
                 .Print(input, stream, cToken);
             if (!apiRes.IsSuccessStatusCode)
             {
-                ServerLog.Error("POST /api/v1/virtual-queues/print failed with status code {0}: {1}", apiRes.StatusCode, apiRes.Error?.Content);
-                if (apiRes.Error != null && apiRes.Error.Content.TryParseJson(out ApiErrorResult? errorResult))
+                ServerLog.Error("POST /api/v1/virtual-queues/print failed with status code {0}: {1}", apiRes.StatusCode, (apiRes.Error as ApiException)?.Content);
+                if (apiRes.Error is ApiException apiError && apiError.Content.TryParseJson(out ApiErrorResult? errorResult))
                 {
                     return GetError(errorResult!);
                 }
                 if (apiRes.StatusCode == System.Net.HttpStatusCode.Unauthorized || apiRes.StatusCode == System.Net.HttpStatusCode.Forbidden)
                 {
-                    return GetError(ErrorCodes.APIAuthorizationFailed);
+                    return GetError(ErrorCodes.VirtualQueueAccessDenied);
                 }
                 else if (apiRes.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
                 {
-                    return GetError(ErrorCodes.ApiTooManyRequest);
+                    return GetError(ErrorCodes.TooManyRequests);
                 }
-                return GetError(ErrorCodes.RequestError);
+                return GetError(ErrorCodes.Unknown);
             }
             return Result.Ok();
         }
@@ -271,13 +271,13 @@ public class AgentHttpClient : IAgentHttpClient
             ServerLog.Error(ex, "POST /api/v1/virtual-queues/print failed");
             if (ex is HttpRequestException { HttpRequestError: HttpRequestError.SecureConnectionError })
             {
-                return GetError(ErrorCodes.TLSConnectionError);
+                return GetError(ErrorCodes.InvalidServerSslCertificate);
             }
             else if (ex.InnerException is IOException)
             {
-                return GetError(ErrorCodes.UploadError);
+                return GetError(ErrorCodes.FailedToPrintVirtualQueueJob);
             }
-            return GetError(ErrorCodes.ConnectionError);
+            return GetError(ErrorCodes.VirtualQueueServerIsOffline);
         }
     }
 
@@ -297,20 +297,20 @@ public class AgentHttpClient : IAgentHttpClient
                 .AddMappedQueue(input, cToken);
             if (!apiRes.IsSuccessStatusCode)
             {
-                ServerLog.Error("POST /api/v1/admin/mapped-queues failed with status code {0}: {1}", apiRes.StatusCode, apiRes.Error?.Content);
-                if (apiRes.Error != null && apiRes.Error.Content.TryParseJson(out ApiErrorResult? errorResult))
+                ServerLog.Error("POST /api/v1/admin/mapped-queues failed with status code {0}: {1}", apiRes.StatusCode, (apiRes.Error as ApiException)?.Content);
+                if (apiRes.Error is ApiException apiError && apiError.Content.TryParseJson(out ApiErrorResult? errorResult))
                 {
                     return GetError(errorResult!);
                 }
                 if (apiRes.StatusCode == System.Net.HttpStatusCode.Unauthorized || apiRes.StatusCode == System.Net.HttpStatusCode.Forbidden)
                 {
-                    return GetError(ErrorCodes.APIAuthorizationFailed);
+                    return GetError(ErrorCodes.VirtualQueueAccessDenied);
                 }
                 else if (apiRes.StatusCode == System.Net.HttpStatusCode.TooManyRequests)
                 {
-                    return GetError(ErrorCodes.ApiTooManyRequest);
+                    return GetError(ErrorCodes.TooManyRequests);
                 }
-                return GetError(ErrorCodes.RequestError);
+                return GetError(ErrorCodes.Unknown);
             }
             return Result.Ok();
         }
@@ -319,9 +319,9 @@ public class AgentHttpClient : IAgentHttpClient
             ServerLog.Error(ex, "POST /api/v1/admin/mapped-queues failed");
             if (ex is HttpRequestException { HttpRequestError: HttpRequestError.SecureConnectionError })
             {
-                return GetError(ErrorCodes.TLSConnectionError);
+                return GetError(ErrorCodes.InvalidServerSslCertificate);
             }
-            return GetError(ErrorCodes.ConnectionError);
+            return GetError(ErrorCodes.VirtualQueueServerIsOffline);
         }
     }
 

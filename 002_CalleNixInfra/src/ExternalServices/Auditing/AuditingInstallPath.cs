@@ -89,7 +89,7 @@ public class AuditingInstallPath : IAuditingInstallPath
             // existing entry in the file is otherwise kept.
             if (!string.IsNullOrEmpty(auditingFolderKvp))
             {
-                jsonNodeKvp[nameof(AgentConfig.AuditingFolder)] = auditingFolderKvp;
+                jsonNodeKvp[nameof(Domain.Models.Settings.AgentSettings.AuditingFolder)] = auditingFolderKvp;
             }
 
             var newJsonContent = jsonNodeKvp.ToJsonString(jsonOptions);

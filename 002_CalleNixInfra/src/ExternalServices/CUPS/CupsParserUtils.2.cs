@@ -37,15 +37,15 @@ public static class CupsParserUtils
         }
         else if (value.Contains("envmonarch"))
         {
-            return PaperKind.Monarch_Envelope;
+            return PaperKind.MonarchEnvelope;
         }
         else if (value.Contains("envdl"))
         {
-            return PaperKind.DL_Envelope;
+            return PaperKind.DLEnvelope;
         }
         else if (value.Contains("envc5"))
         {
-            return PaperKind.C5_Envelope;
+            return PaperKind.C5Envelope;
         }
         else if (value.Contains("a6"))
         {

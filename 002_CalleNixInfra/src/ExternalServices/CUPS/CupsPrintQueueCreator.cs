@@ -38,7 +38,7 @@ public class CupsPrintQueueCreator : IPrintQueueCreator
         if (!CreateVirtualQueuesBackend())
         {
             return Result.Fail(new Error("").WithMetadata(
-                        "ErrorCode", ErrorCodes.CreateLocalQueueFail));
+                        "ErrorCode", ErrorCodes.UnableToCreatePrintQueue));
         }
 
         try
@@ -57,7 +57,7 @@ public class CupsPrintQueueCreator : IPrintQueueCreator
         }
 
         return Result.Fail(new Error("").WithMetadata(
-                        "ErrorCode", ErrorCodes.CreateLocalQueueFail));
+                        "ErrorCode", ErrorCodes.UnableToCreatePrintQueue));
     }
 
     /// <summary>

@@ -127,7 +127,7 @@ public class CupsPrinterLister : IPrinterLister
         var portInfo = portUtils.GetTcpIpPrinterPort(deviceUri);
         if (portInfo is not null && !string.IsNullOrWhiteSpace(portInfo.Ip))
         {
-            printerType = PrinterType.Virtual;
+            printerType = PrinterType.Network;
             networkAddress = portInfo.Ip;
             if (networkAddress.Contains(":"))
             {

@@ -120,7 +120,7 @@ namespace CalleNix.Infra.ExternalServices.Host
                     return jsonResult;
                 }
             }
-            throw result.Error ?? new InfraException("POST /JalvaTec/torrelioPrint/Host/Cache/PrinterSettings/GetPrinters returned null");
+            throw result.Error ?? (Exception)new InfraException("POST /JalvaTec/torrelioPrint/Host/Cache/PrinterSettings/GetPrinters returned null");
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace CalleNix.Infra.ExternalServices.Host
                     return jsonResult;
                 }
             }
-            throw result.Error ?? new InfraException("POST /JalvaTec/torrelioPrint/Host/Cache/PrinterSettings/GetPrinterV2 returned null");
+            throw result.Error ?? (Exception)new InfraException("POST /JalvaTec/torrelioPrint/Host/Cache/PrinterSettings/GetPrinterV2 returned null");
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace CalleNix.Infra.ExternalServices.Host
             // marked OK, so callers checking Result treat the printer as added.
             if (result.IsSuccessStatusCode)
             {
-                return result.Content ?? new() { Result = HostRequestResult.OK };
+                return result.Content ?? new() { Result = HostRequestResult.Success };
             }
             else
             {

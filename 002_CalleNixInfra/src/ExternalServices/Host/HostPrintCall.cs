@@ -28,7 +28,7 @@ namespace CalleNix.Infra.ExternalServices.Host
             var printResult = await hostHttpClient.Print(parameters, cToken);
             // Any answer other than OK stops the job with a JobProcessException. The host's error
             // description, if any, is appended to the message.
-            if (printResult == null || printResult.Result != HostRequestResult.OK)
+            if (printResult == null || printResult.Result != HostRequestResult.Success)
             {
                 throw new JobProcessException("Error during print authorization. " + printResult?.ErrorDescription);
             }
@@ -63,7 +63,7 @@ namespace CalleNix.Infra.ExternalServices.Host
             var jobCostResult = await hostHttpClient.GetJobCost(parameters, cToken);
             // A missing cost is reported as null, not as an error. Only the first authorisation
             // entry is used.
-            if (jobCostResult == null || jobCostResult.Result != HostRequestResult.OK || jobCostResult.JobAuthorizationList.Count == 0)
+            if (jobCostResult == null || jobCostResult.Result != HostRequestResult.Success || jobCostResult.JobAuthorizationList.Count == 0)
             {
                 return null;
             }

@@ -88,7 +88,7 @@ namespace CalleNix.Infra.ExternalServices.Host
                     JsonSerializer.Serialize(addPrinterDeviceInfo)
                 };
                 var result = await hostHttpClient.AddPrinter(parameters, cToken);
-                if (result.Result != HostRequestResult.OK)
+                if (result.Result != HostRequestResult.Success)
                 {
                     // A non-OK answer becomes an exception only so the catch below logs it with
                     // the printer name. Nothing propagates to the caller.

@@ -32,12 +32,12 @@ public class TorrelioPrintReleaser : ITorrelioPrintReleaser
 
         // Only RetainedLocally and Success go on. Any other result throws with the releaser's own
         // description.
-        if (localStationPrintOutput.Result is not ReleaserRequestResult.RetainedLocally and not ReleaserRequestResult.Success)
+        if (localStationPrintOutput.Result is not ReleaserRequestResult.Release and not ReleaserRequestResult.Success)
             throw new JobProcessException($"Error in local secure print. {localStationPrintOutput.ErrorDescription}");
 
         // Success leaves the flag alone. Only RetainedLocally marks the job, and
         // RemoveLocalJobFromCatalog requires that mark.
-        if (localStationPrintOutput.Result is ReleaserRequestResult.RetainedLocally)
+        if (localStationPrintOutput.Result is ReleaserRequestResult.Release)
         {
             JobContext.Logger.Information("Job is retained locally");
             job.SecurePrint.IsRetainedLocally = true;
@@ -57,7 +57,7 @@ public class TorrelioPrintReleaser : ITorrelioPrintReleaser
             JobContext.Logger.Error("Can't remove the job from TORRELIO Print Releaser's catalog: Job is not retained");
             return new LocalSecurePrintGenericResult
             {
-                Result = ReleaserRequestResult.Error,
+                Result = ReleaserRequestResult.Fail,
                 ErrorDescription = "Job is not retained"
             };
         }

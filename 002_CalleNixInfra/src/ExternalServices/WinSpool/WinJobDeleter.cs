@@ -29,7 +29,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
                 JobContext.Logger.Information("Deleting job {0}", jobId);
                 // The billing file is removed only if the delete command did not throw; a parse
                 // failure or spooler error leaves it in place.
-                _ = winJobStatusSetter.SetStatus(uint.Parse(jobId), Winspool.JOB_CONTROL.JOB_CONTROL_DELETE);
+                winJobStatusSetter.SetStatus(uint.Parse(jobId), Winspool.JOB_CONTROL.JOB_CONTROL_DELETE);
 
                 //deve procurar o arquivo temporário de billing e deletar
                 RemoveTemporaryBilling(jobId);

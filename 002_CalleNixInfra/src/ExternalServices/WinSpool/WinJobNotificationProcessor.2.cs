@@ -120,8 +120,8 @@ public class WinJobNotificationProcessor : IWinJobNotificationProcessor
     {
         var delayMilliseconds = backend switch
         {
-            WinPrintBackendType.LocalSpoolerNotify => 150,
-            WinPrintBackendType.ClientPrintProcessor => 80,
+            WinPrintBackendType.WindowNotify => 150,
+            WinPrintBackendType.PrintProcessor => 80,
             _ => 100
         };
 
@@ -161,10 +161,10 @@ public class WinJobNotificationProcessor : IWinJobNotificationProcessor
 
                 switch (backend)
                 {
-                    case WinPrintBackendType.LocalSpoolerNotify:
+                    case WinPrintBackendType.WindowNotify:
                         Log.Information($"Processing new print job notification for JobID = {jobId} from Window Notify backend.");
                         break;
-                    case WinPrintBackendType.ClientPrintProcessor:
+                    case WinPrintBackendType.PrintProcessor:
                         Log.Information($"Processing new print job notification for JobID = {jobId} from Print Processor backend.");
                         break;
                     default:

@@ -44,7 +44,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
                 // Find returns a default struct when nothing matches, so a blank name means the
                 // printer does not yet exist.
                 if (!string.IsNullOrWhiteSpace(myPrinter.pPrinterName))
-                    return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrinterAlreadyExists).WithMetadata("ErrorMessage", myPrinter.pPrinterName));
+                    return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrintQueueNameAlreadyInUse).WithMetadata("ErrorMessage", myPrinter.pPrinterName));
 
                 // The null port must exist before AddPrinter binds the new queue to it; an already
                 // existing port counts as success.
@@ -77,7 +77,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
                 hPrintServer?.Dispose();
             }
 
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.ErrorCreateNewPrinter));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.UnableToCreatePrintQueue));
         }
 
         private static void AddLocalPort(string portName)

@@ -40,7 +40,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
                 hPrinter?.Dispose();
             }
 
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.ErrorDeletePrinter));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.DeleteLocalQueueFail));
         }
     }
 }

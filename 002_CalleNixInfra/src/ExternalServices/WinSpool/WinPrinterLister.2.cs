@@ -116,7 +116,7 @@ public class WinPrinterLister : IPrinterLister
         if (printerPort is not null && !string.IsNullOrWhiteSpace(printerPort.Ip))
         {
             networkAddress = printerPort.Ip;
-            printerType = PrinterType.NetworkOrIpp;
+            printerType = PrinterType.Network;
 
             // A colon marks an IPv6 address, which is mapped to IPv4 so addresses are stored in
             // one form.

@@ -6,5 +6,7 @@ public enum PrinterMonitorTypes
     /// Covers both adding a printer and changing an existing one, so one handler serves both.
     /// </summary>
     AddOrEdit,
-    Remove
+    Remove,
+    Usb,
+    Network
 }
