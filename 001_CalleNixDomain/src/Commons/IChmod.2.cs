@@ -24,6 +24,9 @@ public interface IChmod
         OtherWrite = 2,
         OtherExecute = 1,
         UserReadAndWrite = UserRead | UserWrite,
+        AllRead = UserRead | GroupRead | OtherRead,
+        AllWrite = UserWrite | GroupWrite | OtherWrite,
+        AllExecute = UserExecute | GroupExecute | OtherExecute,
         User_ReadWriteExecute = UserRead | UserWrite | UserExecute,
         _0755 = User_ReadWriteExecute | GroupRead | GroupExecute | OtherRead | OtherExecute,
     }

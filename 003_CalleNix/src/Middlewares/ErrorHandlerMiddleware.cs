@@ -32,7 +32,7 @@ public static class ErrorHandlerMiddleware
             if (exceptionHandlerPathFeature?.Error != null)
             {
 
-                ErrorCodes errorCode = ErrorCodes.NoAplicaError;
+                ErrorCodes errorCode = ErrorCodes.Unknown;
                 // The inner exception is preferred, so a database error wrapped by another layer
                 // is still classified by its own Source.
                 var ex = exceptionHandlerPathFeature.Error?.InnerException ?? exceptionHandlerPathFeature.Error;
@@ -56,7 +56,7 @@ public static class ErrorHandlerMiddleware
                 ServerLog.Error(exceptionHandlerPathFeature.Error, "{0}", exceptionHandlerPathFeature.Path);
                 return;
             }
-            var result2 = new ApiErrorResult { ErrorDescription = string.Empty, Result = ErrorCodes.NoAplicaError };
+            var result2 = new ApiErrorResult { ErrorDescription = string.Empty, Result = ErrorCodes.Unknown };
             await context.Response.WriteAsJsonAsync(result2);
         }
     }

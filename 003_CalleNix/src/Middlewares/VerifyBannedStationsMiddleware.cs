@@ -36,7 +36,7 @@ public static class VerifyBannedStationsMiddleware
             {
                 context.Response.Clear();
                 context.Response.StatusCode = StatusCodes.Status401Unauthorized;
-                await context.Response.WriteAsync(GetApiError(ErrorCodes.Unauthorized));
+                await context.Response.WriteAsync(GetApiError(ErrorCodes.InvalidToken));
                 return;
             }
 

@@ -37,7 +37,7 @@ namespace CalleNix.Application.BackgroundServices
                     Log.Debug("Local secure print - Looking for expired jobs");
                     // Files that fail to parse are collected here but never used afterwards.
                     List<string> unparsedFile = new();
-                    var allJobs = billingLister.GetBillings(ServiceDefaults.LocalSecurePrintBillingFolder, ref unparsedFile);
+                    var allJobs = billingLister.GetBillings(ServiceDefaults.LocalSecurePrintBillingFolder, out unparsedFile);
                     await expiredJobsHelper.ExpireOldRetainedJobsAsync(allJobs, cToken);
                 }
                 catch (Exception e)

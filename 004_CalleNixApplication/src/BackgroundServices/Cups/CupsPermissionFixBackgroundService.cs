@@ -7,7 +7,7 @@ namespace CalleNix.Application.BackgroundServices.Cups;
 
 public class CupsPermissionFixBackgroundService(IFileSystem fs, IChmod chmod, IRuntimeHelper runtimeHelper) : TorrelioBackgroundService
 {
-    private static IChmod.ChmodPermissions desiredPerms = IChmod.ChmodPermissions.AllRead | IChmod.ChmodPermissions.AllExecute | IChmod.ChmodPermissions.UserReadWrite;
+    private static IChmod.ChmodPermissions desiredPerms = IChmod.ChmodPermissions.AllRead | IChmod.ChmodPermissions.AllExecute | IChmod.ChmodPermissions.UserReadAndWrite;
     protected override async Task ExecuteInternalAsync(CancellationToken cToken)
     {
         while (!cToken.IsCancellationRequested)

@@ -82,7 +82,7 @@ public class WinJobService : IWinJobService
                     JobContext.Logger.Debug("Cancelling this job because it has been retained using the Releaser's HTTP API");
                     // A job retained over the Releaser's HTTP API is cancelled as redirected, so
                     // its billing is not confirmed here.
-                    jobCancel.CancelJobProcess(printJob.JobId, 0, cToken, cancelOnPrintQueue: false, wasRedirected: true);
+                    jobCancel.CancelJobProcess(printJob.JobId, 0, cToken, doBilling: false, skipRevertQuotas: true);
                 }
                 else
                 {
@@ -91,14 +91,14 @@ public class WinJobService : IWinJobService
             }
             else if (result == JobResult.Redirected)
             {
-                jobCancel.CancelJobProcess(printJob.JobId, 0, cToken, cancelOnPrintQueue: false, wasRedirected: true);
+                jobCancel.CancelJobProcess(printJob.JobId, 0, cToken, doBilling: false, skipRevertQuotas: true);
             }
             else
             {
                 var printedPages = winJobGetter.GetPrintedPages(jobId);
                 // The page count printed so far is passed to the cancel, and the queue-side cancel
                 // happens only when a policy cancellation id is set.
-                jobCancel.CancelJobProcess(printJob.JobId, printedPages, cToken, cancelOnPrintQueue: printJob.Policies.CancellationId != 0, wasRedirected: false);
+                jobCancel.CancelJobProcess(printJob.JobId, printedPages, cToken, doBilling: printJob.Policies.CancellationId != 0, skipRevertQuotas: false);
             }
 
             return result;
@@ -130,7 +130,7 @@ public class WinJobService : IWinJobService
         // The job is sent to the contingency address before being cancelled and deleted here.
         redirector.RedirectJobByAddress(printJob, printJob.SecurePrint.ReleaserContingencyAddress);
 
-        jobCancel.CancelJobProcess(jobId.ToString(), 0, cancellationToken, cancelOnPrintQueue: false, wasRedirected: true);
+        jobCancel.CancelJobProcess(jobId.ToString(), 0, cancellationToken, doBilling: false, skipRevertQuotas: true);
         jobDeleter.DeleteJob(printJob.JobId);
     }
 }

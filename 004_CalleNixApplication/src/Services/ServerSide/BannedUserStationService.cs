@@ -83,7 +83,7 @@ public class BannedUserStationService : IBannedUserStationService
             );
         }
 
-        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.UnexpectedError));
+        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.Unknown));
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ public class BannedUserStationService : IBannedUserStationService
             ServerLog.Error(exp, "Error updating ban status");
         }
 
-        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.UnexpectedError));
+        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.Unknown));
     }
 
     /// <summary>
@@ -151,7 +151,7 @@ public class BannedUserStationService : IBannedUserStationService
             return Result.Ok();
 
         if (userStation.Banned)
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.Banned));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.StationIsBanned));
 
         return Result.Ok();
     }

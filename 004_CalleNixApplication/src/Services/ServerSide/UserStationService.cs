@@ -35,11 +35,11 @@ namespace CalleNix.Application.Services.ServerSide
             var virtualQueueToken = await this.unitOfWork.VirtualQueueTokenEntityRepository.GetById(claims.TokenId, cToken);
             if (virtualQueueToken == null)
             {
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.TOKEN_NOT_FOUND));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.InvalidToken));
             }
             if (queue == null)
             {
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.VIRTUAL_QUEUE_NOT_FOUND));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.VirtualQueueNotFound));
             }
 
             var station = await this.GetOrUpdate(strongName, hostName, ipAddress, cToken);
@@ -80,14 +80,14 @@ namespace CalleNix.Application.Services.ServerSide
             catch (DatabaseOperationException dbEx)
             {
                 ServerLog.Error(dbEx, "Database error");
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.GENERAL_DB_ERROR));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.DatabaseError));
             }
             catch (Exception ex)
             {
                 ServerLog.Error(ex, "Error unregistering station");
             }
 
-            return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.UNKNOWN_ERROR));
+            return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.Unknown));
         }
 
         public async Task<Result<List<UserStationQuery>>> GetAll(Guid virtualQueueId, CancellationToken cToken)
@@ -112,14 +112,14 @@ namespace CalleNix.Application.Services.ServerSide
             catch (DatabaseOperationException dbEx)
             {
                 ServerLog.Error(dbEx, "Database error");
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.GENERAL_DB_ERROR));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.DatabaseError));
             }
             catch (Exception ex)
             {
                 ServerLog.Error(ex, "Error listing user stations");
             }
 
-            return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.UNKNOWN_ERROR));
+            return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.Unknown));
         }
     }
 }

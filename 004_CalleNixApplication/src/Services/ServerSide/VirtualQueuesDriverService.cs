@@ -32,7 +32,7 @@ namespace CalleNix.Application.Services.ServerSide
                 var virtualQueue = await unitOfWork.VirtualQueueRepository.GetById(virtualQueueId, cToken);
                 if (virtualQueue == null)
                 {
-                    return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.VIRTUAL_QUEUE_NOT_FOUND));
+                    return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.VirtualQueueNotFound));
                 }
 
                 return await GetVirtualQueueDriver(virtualQueue, cToken);
@@ -40,7 +40,7 @@ namespace CalleNix.Application.Services.ServerSide
             catch (DatabaseOperationException dbEx)
             {
                 ServerLog.Error(dbEx, "Database error");
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.GENERAL_DB_ERROR));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.DatabaseError));
             }
         }
 
@@ -55,7 +55,7 @@ namespace CalleNix.Application.Services.ServerSide
 
                 if (!this.printersCache.GetCacheByName(virtualQueue.RealQueueName, out var p))
                 {
-                    return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.PRINT_QUEUE_NOT_FOUND));
+                    return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.RealPrintQueueNotFound));
                 }
 
                 return p.Driver;
@@ -63,7 +63,7 @@ namespace CalleNix.Application.Services.ServerSide
             catch (DatabaseOperationException dbEx)
             {
                 ServerLog.Error(dbEx, "Database error");
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.GENERAL_DB_ERROR));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.DatabaseError));
             }
         }
     }

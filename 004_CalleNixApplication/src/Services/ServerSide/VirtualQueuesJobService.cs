@@ -9,6 +9,7 @@ using CalleNix.Domain.Defaults;
 using CalleNix.Domain.Features.Loggers;
 using CalleNix.Domain.Features.VirtualQueues;
 using CalleNix.Domain.Models;
+using CalleNix.Domain.Models.Entities.PublicServer;
 using CalleNix.Domain.Models.VirtualQueues;
 using System;
 using System.IO;
@@ -55,18 +56,18 @@ namespace CalleNix.Application.Services.ServerSide
             var virtualQueue = await unitOfWork.VirtualQueueRepository.GetById(input.VirtualQueueId, cToken);
             if (virtualQueue == null)
             {
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.VIRTUAL_QUEUE_NOT_FOUND));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.VirtualQueueNotFound));
             }
             var userStation = await this.unitOfWork.UserStationRepository.GetById(input.UserStationId, cToken);
             if (userStation == null)
             {
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.USER_STATION_NOT_FOUND));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.StationNotFound));
             }
 
             var availableTokens = await unitOfWork.UserStationTokenEntityRepository.GetAllByVirtualQueueIdAndUserStationId(input.UserStationId, input.VirtualQueueId, cToken);
             if (availableTokens.Count == 0)
             {
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.USER_STATION_NOT_ALLOWED));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.VirtualQueueAccessDenied));
             }
 
             await this.UpdateStationInfo(userStation, input, remoteIpAddress, cToken);
@@ -123,7 +124,7 @@ namespace CalleNix.Application.Services.ServerSide
             }
             if (driver.Value != input.DriverName)
             {
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.WRONG_PRINTER_DRIVER).WithMetadata("ErrorMessage", driver.Value));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.WrongDriver).WithMetadata("ErrorMessage", driver.Value));
             }
 
             return Result.Ok();
@@ -135,18 +136,16 @@ namespace CalleNix.Application.Services.ServerSide
 
             // here we create a print job and we register it
             if (!printJobCreator.CreateNewJob(
-                jobFilePath: jobFilePath,
+                printFilePath: jobFilePath,
                 jobTitle: input.JobTitle,
                 originatingHost: input.UserStationId.ToString(),
                 userName: input.UserName,
-                printerName: virtualQueue.RealQueueName,
+                redirectPrinter: virtualQueue.RealQueueName,
                 copies: input.Copies,
                 duplex: input.Duplex,
-                jobId: out string jobId,
-                originalPrintQueueName: "",
-                originalPrintQueueServer: ""))
+                jobId: out string jobId))
             {
-                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.CREATE_PRINT_JOB_ERROR));
+                return Result.Fail(new Error("").WithMetadata(Metadatas.ErrorCode, ErrorCodes.FailedToPrintVirtualQueueJob));
             }
 
             var newJob = new PrintJob()

@@ -76,7 +76,7 @@ public class VirtualQueuesService : IVirtualQueuesService
             ServerLog.Error(e, "Database error");
             // Only database failures become a result; any other exception propagates to the
             // caller.
-            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.UnknownDbError));
+            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.DatabaseError));
         }
     }
 
@@ -99,7 +99,7 @@ public class VirtualQueuesService : IVirtualQueuesService
         catch (DatabaseOperationException e)
         {
             ServerLog.Error(e, "Database error");
-            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.UnknownDbError));
+            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.DatabaseError));
         }
     }
 
@@ -123,7 +123,7 @@ public class VirtualQueuesService : IVirtualQueuesService
         catch (DatabaseOperationException e)
         {
             ServerLog.Error(e, "Database error");
-            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.UnknownDbError));
+            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.DatabaseError));
         }
     }
 

@@ -49,7 +49,7 @@ public class VirtualQueuesTokenService : IVirtualQueuesTokenService
         // A token carries the public address as a claim, so none can be issued while it is unset.
         if (agentSettings.CurrentValue.PublicAddress == null)
         {
-            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidPublicAddress));
+            return FluentResults.Result.Fail(new FluentResults.Error("").WithMetadata("ErrorCode", ErrorCodes.FeatureIsNotEnabled));
         }
 
         var virtualQueue = await unitOfWork.VirtualQueueRepository.GetById(virtualQueueId, cToken);

@@ -82,7 +82,7 @@ public class AgentSettingsService : IAgentSettingsService
         var type = propResult.Value;
         if (!TryParseValue(type, value, out var token))
         {
-            return Result.Fail(new Error(string.Empty).WithMetadata("ErrorCode", ErrorCodes.INVALID_SETTING_VALUE));
+            return Result.Fail(new Error(string.Empty).WithMetadata("ErrorCode", ErrorCodes.InvalidSettingValue));
         }
 
         await semaphore.WaitAsync(cToken);
@@ -109,7 +109,7 @@ public class AgentSettingsService : IAgentSettingsService
             if (!written)
             {
                 ServerLog.Error("Failed to write to the settings.json");
-                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.SETTING_UPDATE_FAIL));
+                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.FailedToApplySetting));
             }
 
             return Result.Ok(newJsonString);
@@ -125,7 +125,7 @@ public class AgentSettingsService : IAgentSettingsService
 
         // HostAddress is required and can never be deleted.
         if (key == nameof(AgentSettings.HostAddress))
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.DELETE_SETTING_REQUIRED_PROPERTY));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidSettingKey));
 
         //make sure this setting already exists
         var propResult = GetAgentSettingsPropertyType(key);
@@ -169,7 +169,7 @@ public class AgentSettingsService : IAgentSettingsService
             if (!written)
             {
                 ServerLog.Error("Failed to write to the settings.json");
-                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.SETTING_UPDATE_FAIL));
+                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.FailedToApplySetting));
             }
 
             return Result.Ok(newJsonString);
@@ -219,7 +219,7 @@ public class AgentSettingsService : IAgentSettingsService
         }
         catch
         {
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PROPERTY_DOESNT_EXIST));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidSettingKey));
         }
     }
 

@@ -24,12 +24,12 @@ public class PrintQueueSettingsService : IPrintQueueSettingsService
         // A printer must be both in the cache and have a numeric id, because the database key is
         // an int; "12" passes, "abc" fails even if cached.
         if (!cache.GetCacheByIdCopy(printerId, out var printerInfo) || !int.TryParse(printerId, out var localId))
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrinterNotFound));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrintQueueNotFound));
 
         var entity = await unitOfWork.PrinterDeviceEntityRepository.GetById(localId, cToken);
 
         if (entity is null)
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrinterNotFound));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrintQueueNotFound));
 
         // Null is accepted here, so accounting can be cleared rather than only switched on or off.
         printerInfo.EnableAccounting = enable;
@@ -48,12 +48,12 @@ public class PrintQueueSettingsService : IPrintQueueSettingsService
     public async Task<Result> EnableSecurePrint(string printerId, bool enable, CancellationToken cToken)
     {
         if (!cache.GetCacheByIdCopy(printerId, out var printerInfo) || !int.TryParse(printerId, out var localId))
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrinterNotFound));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrintQueueNotFound));
 
         var entity = await unitOfWork.PrinterDeviceEntityRepository.GetById(localId, cToken);
 
         if (entity is null)
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrinterNotFound));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrintQueueNotFound));
 
         // Works on the copy returned by the cache, so the change is seen only once AddOrUpdate
         // stores it back.

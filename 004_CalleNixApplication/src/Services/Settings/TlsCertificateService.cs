@@ -35,12 +35,12 @@ public class TlsCertificateService : ITlsCertificateService
         try
         {
             if (!fileSystem.FileExists(certSettings.CertificatePath))
-                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.CertificateNotFound));
+                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidSslCertificate));
 
             // The extension is checked only after existence, so a missing file reports
             // CertificateNotFound even if it is not a .pfx.
             if (!certSettings.CertificatePath.EndsWith(".pfx", StringComparison.InvariantCultureIgnoreCase))
-                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.NotPfxFormat));
+                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidSslExtension));
 
             ServerLog.Debug("Configuring SSL/TLS certificate. Path: {0}", certSettings.CertificatePath);
 
@@ -74,7 +74,7 @@ public class TlsCertificateService : ITlsCertificateService
             // A wrong password is told apart from other crypto errors only by the exception
             // message text.
             if (exp.Message.Contains("Password", StringComparison.InvariantCultureIgnoreCase))
-                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidPfxPassword));
+                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidSslInvalidPassword));
 
             ServerLog.Error(exp, "Failed to configure certificate");
         }
@@ -84,7 +84,7 @@ public class TlsCertificateService : ITlsCertificateService
         }
 
         // Any failure other than a bad password ends here and is reported as CertificateNotFound.
-        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.CertificateNotFound));
+        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.InvalidSslCertificate));
     }
 
     public Result ResetSettings()
@@ -111,7 +111,7 @@ public class TlsCertificateService : ITlsCertificateService
             ServerLog.Error(e, "Failed to reset certificate settings");
         }
 
-        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.UnexpectedError));
+        return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.Unknown));
     }
 
     private readonly IFileSystem fileSystem;

@@ -119,7 +119,7 @@ public class MappedQueuesService : IMappedQueuesService
 
             if (!driverValidator.Exists(requiredDriver.Value))
             {
-                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.DRIVER_MISSING).WithMetadata("ErrorMessage", requiredDriver.Value));
+                return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.DriverIsMissing).WithMetadata("ErrorMessage", requiredDriver.Value));
             }
         }
         else
@@ -199,7 +199,7 @@ public class MappedQueuesService : IMappedQueuesService
         if (alreadyMappedVQ != null)
         {
             ServerLog.Debug("The virtual queue is already mapped");
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.DUPLICATED_MAPPING));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.VirtualQueueAlreadyMapped));
         }
 
         // An existing local queue may back only one virtual queue; new queues are not checked here
@@ -207,7 +207,7 @@ public class MappedQueuesService : IMappedQueuesService
         if (input.UseExistentQueue &&  await mappedQueuesRepository.GetByPrintQueue(input.QueueName, cToken) != null)
         {
             ServerLog.Debug("The print queue {0} is already in use by another virtual queue", input.QueueName);
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PRINT_QUEUE_IN_USE));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.PrintQueueAlreadyInUseByOtherMappedQueue));
         }
         return Result.Ok();
     }
@@ -227,7 +227,7 @@ public class MappedQueuesService : IMappedQueuesService
         var mappedQueue = await mappedQueuesRepository.GetByVirtualQueueId(virtualQueueId, cToken);
         if (mappedQueue == null)
         {
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.VIRTUAL_QUEUE_NOT_FOUND));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.VirtualQueueNotFound));
         }
             
         try
@@ -245,7 +245,7 @@ public class MappedQueuesService : IMappedQueuesService
         catch (Exception ex)
         {
             ServerLog.Error(ex, "Error unmapping virtual queue");
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.UNMAP_LOCAL_VIRTUAL_QUEUE_FAILED));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.FailedToUnmapQueue));
         }
 
 
@@ -255,7 +255,7 @@ public class MappedQueuesService : IMappedQueuesService
         if (unregisterResult.IsFailed)
         {
             ServerLog.Error("Failed to unmap virtual queue on the server: {0}", unregisterResult.GetError().ToString());
-            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.UNMAP_SERVER_VIRTUAL_QUEUE_FAILED));
+            return Result.Fail(new Error("").WithMetadata("ErrorCode", ErrorCodes.FailedToUnregisterUserStationOnPrintServer));
         }
             
         return Result.Ok();

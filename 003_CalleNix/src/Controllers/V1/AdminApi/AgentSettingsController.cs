@@ -50,13 +50,13 @@ public class AgentSettingsController : Controller
         // storage and comes back as InvalidInput with the validator's messages.
         var validation = await setInputValidator.ValidateAsync(input, cToken);
         if (!validation.IsValid)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInput, validation.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validation.ToString());
 
         var result = await this.service.ChangeSetting(input.Key, input.Value, cToken);
        
-        // Only ErrorCodes.Ok yields 200 with the service value; any other code goes through
+        // Only ErrorCodes.Success yields 200 with the service value; any other code goes through
         // ApiError with the result itself.
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
            ? Ok(result.Value)
            : this.ApiError(result);
     }
@@ -71,10 +71,10 @@ public class AgentSettingsController : Controller
         // A missing, empty or whitespace key is rejected here with an empty message, before the
         // service sees it.
         if (string.IsNullOrWhiteSpace(key))
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInput, "");
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, "");
 
         var result = await this.service.DeleteSetting(key, cToken);
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
            ? Ok(result.Value)
            : this.ApiError(result);
     }

@@ -66,12 +66,12 @@ public class CertSettingsController : Controller
     {
         var validation = await validator.ValidateAsync(input, cToken);
         if (!validation.IsValid)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInput, validation.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validation.ToString());
 
         // The certificate service call is synchronous, so no awaited work happens after
         // validation.
         var result = this.certificateService.ConfigureCertificate(input);
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
            ? Ok()
            : this.ApiError(result);
     }
@@ -86,7 +86,7 @@ public class CertSettingsController : Controller
         // Reset takes no input; its outcome maps to 200 or an ApiError in the same way as
         // configure.
         var result = this.certificateService.ResetSettings();
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
             ? Ok()
             : this.ApiError(result);
     }

@@ -50,13 +50,13 @@ public class DatabaseSettingsController : ControllerBase
 
         var validation = await validator.ValidateAsync(input, cToken);
         if (!validation.IsValid)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInput, validation.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validation.ToString());
 
         // The test uses only the submitted values; nothing is saved, so a failed test leaves the
         // current settings unchanged.
         var result = await this.databaseConnectionTest.TestConnection(input, cToken);
 
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
             ? Ok()
             : this.ApiError(result);
     }
@@ -92,13 +92,13 @@ public class DatabaseSettingsController : ControllerBase
         // This action has no null fallback for the body, unlike the connection test.
         var validation = await validator.ValidateAsync(input, cToken);
         if (!validation.IsValid)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInput, validation.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validation.ToString());
 
         // The update service receives the raw input with the password in clear text, and its
         // result decides between 200 and ApiError.
         var result = await this.settingsUpdateService.Update(input, cToken);
 
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
             ? Ok()
             : this.ApiError(result);
     }

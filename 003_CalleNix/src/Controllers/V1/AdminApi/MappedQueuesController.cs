@@ -41,24 +41,24 @@ public class MappedQueuesController : ControllerBase
     {
         var validation = await this.validator.ValidateAsync(input, cToken);
         if (!validation.IsValid)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInput, validation.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validation.ToString());
 
         // A token that cannot be parsed is rejected with an empty message before its expiry or
         // claims are read.
         if (!JwtTokenExtensions.TryParseJwt(input.VirtualQueueToken, out var jwt))
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidJwtToken, string.Empty);
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidToken, string.Empty);
 
         // Expiry is compared in Unix seconds. A token whose exp equals the current second already
         // counts as expired.
         var hasExpired = jwt.Payload.Expiration <= DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         if (hasExpired)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.ExpiredToken, string.Empty);
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.VirtualQueueExpiredToken, string.Empty);
 
         // Claims are checked after expiry, so an expired token reports ExpiredToken even if its
         // claims would also fail.
         var jwtClaimValidation = await claimsValidator.ValidateAsync(jwt.Claims, cToken);
         if (!jwtClaimValidation.IsValid)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidJwtToken, jwtClaimValidation.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidToken, jwtClaimValidation.ToString());
 
         // First() relies on the claims validator having required both claims; without it, a
         // missing claim would throw here.
@@ -69,7 +69,7 @@ public class MappedQueuesController : ControllerBase
         // to be a valid GUID.
         var result = await mappedQueuesService.MapVirtualQueue(input, publicAddress, Guid.Parse(virtualQueueId), cToken);
 
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
             ? this.Ok()
             : this.ApiError(result);
     }
@@ -84,7 +84,7 @@ public class MappedQueuesController : ControllerBase
         // and still reaches the service.
         var result = await this.mappedQueuesService.UnmapVirtualQueue(virtualQueueId, cToken);
 
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success
             ? this.Ok()
             : this.ApiError(result);
     }

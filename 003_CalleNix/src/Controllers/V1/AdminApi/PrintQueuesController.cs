@@ -72,13 +72,13 @@ public class PrintQueuesController : ControllerBase
         var validationResult = await validator.ValidateAsync(input, cToken);
         if (!validationResult.IsValid)
         {
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInputValues, validationResult.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validationResult.ToString());
         }
 
         // Value may be null here; only the secure-print endpoint rejects null, so accounting
         // passes it through unchanged.
         var result = await service.EnableAccounting(input.PrinterId!, input.Value, cToken);
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok ? Ok(result) : this.ApiError(result);
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success ? Ok(result) : this.ApiError(result);
     }
 
     [HttpPatch]
@@ -90,16 +90,16 @@ public class PrintQueuesController : ControllerBase
         var validationResult = await validator.ValidateAsync(input, cToken);
         if (!validationResult.IsValid)
         {
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInputValues, validationResult.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validationResult.ToString());
         }
 
         // Secure print needs a definite true or false, so a null value is refused even when the
         // validator accepts it.
         if (input.Value == null)
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInputValues, "Null value is not allowed");
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, "Null value is not allowed");
 
         var result = await service.EnableSecurePrint(input.PrinterId!, input.Value!.Value, cToken);
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok ? Ok(result) : this.ApiError(result);
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success ? Ok(result) : this.ApiError(result);
     }
 
     [HttpGet]

@@ -48,11 +48,11 @@ public class ToolSettingsController : ControllerBase
         var validationResult = await validator.ValidateAsync(toolSettings, cToken);
         if (!validationResult.IsValid)
         {
-            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidInputValues, validationResult.ToString());
+            return this.ApiError(Domain.Commons.Exceptions.ErrorCodes.InvalidRequestBody, validationResult.ToString());
         }
 
         Result<string> result = await settingsUpdateService.Update(toolSettings, cToken);
         // Success returns an empty 200; the string in the result is not sent back to the caller.
-        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Ok ? Ok() : this.ApiError(result);
+        return result.GetError() == Domain.Commons.Exceptions.ErrorCodes.Success ? Ok() : this.ApiError(result);
     }
 }

@@ -26,7 +26,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
         {
             if (virtualQueueId == Guid.Empty)
             {
-                return this.ApiError(ErrorCodes.InvalidInput, string.Empty);
+                return this.ApiError(ErrorCodes.InvalidRequestBody, string.Empty);
             }
 
             var result = await userStationService.GetAll(virtualQueueId, cToken);
@@ -35,7 +35,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             // result.
             return result.GetError() switch
             {
-                ErrorCodes.NoError => Ok(result.Value),
+                ErrorCodes.Success => Ok(result.Value),
                 _ => this.ApiError(result)
             };
         }

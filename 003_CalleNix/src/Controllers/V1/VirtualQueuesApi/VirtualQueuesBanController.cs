@@ -42,14 +42,14 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             {
                 // Validation failures return the InvalidInput API error with the joined validator
                 // messages.
-                return this.ApiError(ErrorCodes.InvalidInput, validation.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, validation.ToString());
             }
 
             var result = await service.SetBanStatus(input.UserStationId, input.Ban, cToken);
 
             return result.GetError() switch
             {
-                ErrorCodes.NoError => Ok(),
+                ErrorCodes.Success => Ok(),
                 _ => this.ApiError(result)
             };
         }
@@ -63,14 +63,14 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             var validation = await deleteValidator.ValidateAsync(input, cToken);
             if (!validation.IsValid)
             {
-                return this.ApiError(ErrorCodes.InvalidInput, validation.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, validation.ToString());
             }
 
             var result = await service.DeleteUserStation(input.UserStationId, input.VirtualQueueId, cToken);
 
             return result.GetError() switch
             {
-                ErrorCodes.NoError => Ok(),
+                ErrorCodes.Success => Ok(),
                 _ => this.ApiError(result)
             };
         }

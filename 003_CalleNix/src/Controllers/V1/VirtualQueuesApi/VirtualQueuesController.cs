@@ -37,14 +37,14 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             var validation = await createInputValidator.ValidateAsync(input, cToken);
             if (!validation.IsValid)
             {
-                return this.ApiError(ErrorCodes.InvalidInput, validation.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, validation.ToString());
             }
 
             var result = await virtualQueuesService.CreateVirtualQueue(input, cToken);
 
             return result.GetError() switch
             {
-                ErrorCodes.NoError => Content(result.Value, "text/plain"),
+                ErrorCodes.Success => Content(result.Value, "text/plain"),
                 _ => this.ApiError(result)
             };
         }
@@ -67,7 +67,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
 
             return result.GetError() switch
             {
-                ErrorCodes.NoError => Ok(),
+                ErrorCodes.Success => Ok(),
                 _ => this.ApiError(result)
             };
         }
@@ -90,7 +90,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
 
             return result.GetError() switch
             {
-                ErrorCodes.NoError => Ok(),
+                ErrorCodes.Success => Ok(),
                 _ => this.ApiError(result)
             };
         }
@@ -110,7 +110,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             catch (DatabaseOperationException ex)
             {
                 ServerLog.Error(ex, "Database error");
-                return this.ApiError(ErrorCodes.CouldNotSaveChangesOnDatabase, string.Empty);
+                return this.ApiError(ErrorCodes.DatabaseError, string.Empty);
             }
         }
     }

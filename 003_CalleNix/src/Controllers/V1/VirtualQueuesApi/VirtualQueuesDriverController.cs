@@ -39,7 +39,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             var validation = await claimsValidator.ValidateAsync(HttpContext.User.Claims, cToken);
             if (!validation.IsValid)
             {
-                return this.ApiError(ErrorCodes.InvalidInput, validation.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, validation.ToString());
             }
 
             var virtualQueueIdClaim = HttpContext.User.Claims.FirstOrDefault(c => c.Type == "VirtualQueueId");
@@ -51,7 +51,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
 
             return result.GetError() switch
             {
-                ErrorCodes.NoError => Content(result.Value, "text/plain"),
+                ErrorCodes.Success => Content(result.Value, "text/plain"),
                 _ => this.ApiError(result)
             };
         }

@@ -59,21 +59,21 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             var maxRequestBodySizeFeature = HttpContext.Features.Get<IHttpMaxRequestBodySizeFeature>();
             var maxRequestBodySize = maxRequestBodySizeFeature.MaxRequestBodySize;
             if (fileLength > maxRequestBodySize)
-                return this.ApiError(ErrorCodes.FileSizeExceeded);
+                return this.ApiError(ErrorCodes.FileSizeExceededLimits);
 
             // Validate print input.
             var validationResult = await this.printInputValidator.ValidateAsync(input, cToken);
             if (!validationResult.IsValid)
-                return this.ApiError(ErrorCodes.InvalidInput, validationResult.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, validationResult.ToString());
 
             // Verify JWT claims
             var userStationIdClaim = this.HttpContext.User.Claims.First(c => c.Type == "UserStationId");
             if (userStationIdClaim == null || !Guid.TryParse(userStationIdClaim.Value, out var userStationId))
-                return this.ApiError(ErrorCodes.InvalidClaims);
+                return this.ApiError(ErrorCodes.InvalidToken);
 
             var virtualQueueIdClaim = this.HttpContext.User.Claims.First(c => c.Type == "VirtualQueueId");
             if (virtualQueueIdClaim == null || !Guid.TryParse(virtualQueueIdClaim.Value, out var virtualQueueId))
-                return this.ApiError(ErrorCodes.InvalidClaims);
+                return this.ApiError(ErrorCodes.InvalidToken);
 
             input.UserStationId = userStationId;
             input.VirtualQueueId = virtualQueueId;

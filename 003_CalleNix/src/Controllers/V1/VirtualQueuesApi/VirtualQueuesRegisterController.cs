@@ -54,13 +54,13 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
 
             var claimsValidationResult = await this.claimsValidator.ValidateAsync(HttpContext.User.Claims, cToken);
             if (!claimsValidationResult.IsValid)
-                return this.ApiError(ErrorCodes.InvalidClaims, claimsValidationResult.ToString());
+                return this.ApiError(ErrorCodes.InvalidToken, claimsValidationResult.ToString());
 
             input.StationIpAddress = HttpContext.Connection.RemoteIpAddress.ToString();
 
             var inputValidationResult = await this.inputValidator.ValidateAsync(input, cToken);
             if (!inputValidationResult.IsValid)
-                return this.ApiError(ErrorCodes.InvalidInput, inputValidationResult.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, inputValidationResult.ToString());
 
             var verifyResult = await this.bannedUserStationService.VerifyBan(input.StrongName,cToken);
             if (verifyResult.IsFailed)
@@ -100,7 +100,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
             if (virtualQueueIdClaim == null || userStationIdClaim == null ||
                 !Guid.TryParse(virtualQueueIdClaim.Value, out var virtualQueueId) ||
                 !Guid.TryParse(userStationIdClaim.Value, out var userStationId))
-                return this.ApiError(ErrorCodes.InvalidClaims);
+                return this.ApiError(ErrorCodes.InvalidToken);
 
             var result = await userStationService.UnregisterStation(userStationId, virtualQueueId, cToken);
             return result.GetError() == ErrorCodes.Success

@@ -48,7 +48,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
         {
             var validationResult = await this.validator.ValidateAsync(input, cToken);
             if (!validationResult.IsValid)
-                return this.ApiError(ErrorCodes.InvalidInput, validationResult.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, validationResult.ToString());
 
             var result = await this.service.GetOrCreateVirtualQueueToken(
                 input.VirtualQueueId,
@@ -86,7 +86,7 @@ namespace CalleNix.Controllers.V1.VirtualQueuesApi
         {
             var validationResult = await this.deleteInputValidator.ValidateAsync(input, cToken);
             if (!validationResult.IsValid)
-                return this.ApiError(ErrorCodes.InvalidInput, validationResult.ToString());
+                return this.ApiError(ErrorCodes.InvalidRequestBody, validationResult.ToString());
 
             Result<string> result = await this.service.DeleteVirtualQueueToken(input.VirtualQueueId, cToken);
             return result.GetError() == ErrorCodes.Success
