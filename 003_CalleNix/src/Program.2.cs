@@ -8,6 +8,7 @@ using CalleNix.Infra.Commons;
 using CalleNix.Infra.ExternalServices.WinRegistry;
 using CalleNix.Infra.ExternalServices.Auditing;
 using CalleNix.Infra.ExternalServices.Releaser;
+using CalleNix.Infra.ExternalServices.WinSpool;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.InteropServices;
 using System.Text.Json;
@@ -30,6 +31,7 @@ internal static class Program
     public static async Task Main(string[] args)
     {
         // Setup logs
+        LogHelper.RollLoggers();
         LogHelper.SetupGlobalLogger();
         Log.Information("Service is starting");
 
@@ -72,7 +74,7 @@ internal static class Program
             RegistryHelper winRegistry = new RegistryHelper();
 
             // load legacy settings
-            var legacySettingsLoader = new LegacySettingsLoader(winRegistry, new ToolParametersFeature(file, fileSystem), fileSystem, file);
+            var legacySettingsLoader = new LegacySettingsLoader(winRegistry, new ToolParametersFeature(file, fileSystem), fileSystem, file, new WinPrinterRegistry(winRegistry));
             // Legacy settings are loaded before the integration steps that follow.
             legacySettingsLoader.LoadLegacySettings();
 

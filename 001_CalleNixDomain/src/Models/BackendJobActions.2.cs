@@ -10,4 +10,6 @@ public enum BackendJobActions
     Release,
     DoNothing,
     RedirectToWindows,
+    Redirect,
+    RedirectRelaySource,
 }

@@ -13,7 +13,7 @@ namespace CalleNix.Extensions;
 [ExcludeFromCodeCoverage(Justification = "Não há sentido em testar a injeção de dependências e métodos do HostBuilder")]
 public static class ApiErrorResultExtensions
 {
-    public static IActionResult ApiError(this ControllerBase cbase, ErrorCodes result, string errorDescription)
+    public static IActionResult ApiError(this ControllerBase cbase, ErrorCodes result, string errorDescription = "")
     {
         ApiErrorResult apiResult = new()
         {

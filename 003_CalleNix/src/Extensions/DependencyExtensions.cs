@@ -99,6 +99,20 @@ using CalleNix.Infra.Sockets;
 using CalleNix.Infra.Usb;
 using CalleNix.Infra.Web;
 
+using JobProcessor = CalleNix.Application.JobProcess.JobProcessor;
+using IDeletedLocalJobProcessor = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.IDeletedLocalJobProcessor;
+using DeletedLocalJobProcessor = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.DeletedLocalJobProcessor;
+using IJobExpirationValidator = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.IJobExpirationValidator;
+using JobExpirationValidator = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.JobExpirationValidator;
+using ILocallyRetainedJobInfoLoader = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.ILocallyRetainedJobInfoLoader;
+using LocallyRetainedJobInfoLoader = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.LocallyRetainedJobInfoLoader;
+using IExpiredJobsHelper = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.IExpiredJobsHelper;
+using ExpiredJobsHelper = CalleNix.Domain.Features.SecurePrint.LocalSecurePrint.ExpiredJobsHelper;
+using OfflineModeHandler = CalleNix.Domain.Features.Settings.OfflineModeHandler;
+using IPopUpClients = CalleNix.Domain.Features.PopUps.Hubs.IPopUpClients;
+using PopUpClients = CalleNix.Domain.Features.PopUps.Hubs.PopUpClients;
+using IPortUtils = CalleNix.Domain.Commons.IPortUtils;
+using IWinPrinterManager = CalleNix.Domain.Commons.IWinPrinterManager;
 namespace CalleNix.Extensions;
 
 /// <summary>

@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using AutoMapper;
 using CalleNix.Domain.Defaults;
+using CalleNix.Domain.Models.Mapper;
 using CalleNix.Domain.Features.PopUps.Hubs;
 using CalleNix.Domain.Features.Settings;
 using CalleNix.Domain.Models.Settings;
@@ -134,6 +136,8 @@ public class StartUp(IConfiguration configuration)
 
         services.AddControllers();
 
+        services.AddSingleton(_ => new MapperConfiguration(cfg => cfg.AddProfile<MapperProfile>()).CreateMapper());
+
         // Authentication, dependencies and database are registered before the certificate is
         // created and settings are loaded.
         services.ConfigureAuthentication();
@@ -188,6 +192,6 @@ public class StartUp(IConfiguration configuration)
         // Runs on every start, not just after creation, so an existing file also ends up owner
         // read/write only (600).
         Chmod chmod = new(new Infra.Commons.RuntimeHelper());
-        chmod.Set(ServiceDefaults.CertificateFile, Domain.Commons.IChmod.ChmodPermissions.Chmod_600);
+        chmod.Set(ServiceDefaults.CertificateFile, Domain.Commons.IChmod.ChmodPermissions.UserReadAndWrite);
     }
 }

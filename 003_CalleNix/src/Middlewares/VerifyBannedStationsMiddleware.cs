@@ -42,7 +42,7 @@ public static class VerifyBannedStationsMiddleware
 
             // Verify ban
             var service = context.RequestServices.GetRequiredService<IBannedUserStationService>();
-            var isBanned = await service.VerifyBan(id);
+            var isBanned = await service.VerifyBan(id, context.RequestAborted);
             // A failed result means the station is banned or could not be verified. Its error code
             // is sent back as JSON with a 401.
             if (!isBanned.IsSuccess)
@@ -68,7 +68,7 @@ public static class VerifyBannedStationsMiddleware
             var jwt = authorization.Substring(7);
             JwtSecurityToken token = null;
             // A token that cannot be parsed ends the negotiation.
-            if (!jwt.TryParseJwt(ref token)) return false;
+            if (!jwt.TryParseJwt(out token)) return false;
 
             // Validate id claim
             var claim = token.Claims.FirstOrDefault(c => c.Type == "UserStationId");
@@ -76,7 +76,7 @@ public static class VerifyBannedStationsMiddleware
 
             // Verify ban
             var service = context.RequestServices.GetRequiredService<IBannedUserStationService>();
-            var isBanned = await service.VerifyBan(id);
+            var isBanned = await service.VerifyBan(id, context.RequestAborted);
             if (!isBanned.IsSuccess)
             {
                 context.Response.Clear();

@@ -17,5 +17,9 @@ public enum QuotaType
     /// <summary>
     /// Seems to be unused
     /// </summary>
-    Shared
+    Shared,
+    /// <summary>
+    /// Quota kept per user by the host and shown to the user through the quota viewer
+    /// </summary>
+    FileBaseQuota
 }

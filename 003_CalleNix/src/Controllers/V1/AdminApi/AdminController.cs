@@ -78,12 +78,12 @@ public class AdminController : ControllerBase
     public async Task<IActionResult> TimeUpdate(
         CancellationToken cToken)
     {
-        var settings = await controlSettingsManager.GetControlSettings(cToken, invalidateCache: true);
+        var settings = await controlSettingsManager.GetControlSettings(cToken, forceDownload: true);
 
         await timeUpdateService.RunTimeUpdate(cToken, settings);
 
-        authenticationDomains.GetDomains(cToken, invalidateCache: true);
-        await chargebackAccountsManager.GetAccounts(cToken, invalidateCache: true);
+        authenticationDomains.GetDomains(cToken, forceSync: true);
+        await chargebackAccountsManager.GetAccounts(cToken, forceSync: true);
 
         return Ok("Time update has been completed");
     }

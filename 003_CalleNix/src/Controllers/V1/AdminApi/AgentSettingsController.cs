@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.RateLimiting;
 using CalleNix.Domain.Commons.Services;
 using CalleNix.Domain.Models;
+using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Extensions;
 using CalleNix.Infra.Commons.Attributes;
 

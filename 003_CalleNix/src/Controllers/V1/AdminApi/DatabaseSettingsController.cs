@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.RateLimiting;
 using Microsoft.Extensions.Options;
 using CalleNix.Domain.Commons.Services;
 using CalleNix.Domain.Models.Settings;
+using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Extensions;
 using CalleNix.Infra.Commons;
 using CalleNix.Infra.Commons.Attributes;

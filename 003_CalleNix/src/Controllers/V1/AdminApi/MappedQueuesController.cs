@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.RateLimiting;
 using CalleNix.Domain.Commons;
 using CalleNix.Domain.Commons.Services;
 using CalleNix.Domain.Models.VirtualQueues;
+using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Extensions;
 using CalleNix.Infra.Commons.Attributes;
 using System.Security.Claims;

@@ -7,6 +7,7 @@ using CalleNix.Domain.Commons.Services;
 using CalleNix.Domain.Features.PrinterMonitoring;
 using CalleNix.Domain.Models;
 using CalleNix.Domain.Models.Settings;
+using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Extensions;
 using CalleNix.Infra.Commons.Attributes;
 using Microsoft.AspNetCore.RateLimiting;

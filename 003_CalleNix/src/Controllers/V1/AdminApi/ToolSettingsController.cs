@@ -5,6 +5,7 @@ using FluentResults;
 using FluentValidation;
 using CalleNix.Domain.Commons.Services;
 using CalleNix.Domain.Models.Settings;
+using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Extensions;
 using CalleNix.Infra.Commons.Attributes;
 using Microsoft.AspNetCore.RateLimiting;

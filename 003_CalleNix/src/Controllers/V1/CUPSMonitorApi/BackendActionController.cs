@@ -39,7 +39,7 @@ public class BackendActionController : ControllerBase
         // This will be true only on read after the job is confirmend or ignored and the cache still exists.
         if (billingCacheEntry is null || billingCacheEntry.IsIgnored)
         {
-            task.Action = BackendJobActions.None;
+            task.Action = BackendJobActions.DoNothing;
         }
         else if (billingCacheEntry.OsInteropInfo.IsRedirectedJob)// This happens when we receive a job with a file not supported by the Agent and we decide to relay the job to the reader CUPS queue.
         {
@@ -58,7 +58,7 @@ public class BackendActionController : ControllerBase
         }
         else
         {
-            task.Action = BackendJobActions.None;
+            task.Action = BackendJobActions.DoNothing;
         }
 
         var retJson = JsonSerializer.Serialize(task);

@@ -59,7 +59,7 @@ public class CupsJobController : ControllerBase
         }
         else
         {
-            jobResult = await jobContextManager.RunOnJobContext<JobResult>(printJob, async () =>
+            jobResult = await jobContextManager.RunOnJobContext(printJob, async () =>
             {
                 var retval = await cupsJobFeature.ProcessJob(printJob, cToken);
                 return retval;

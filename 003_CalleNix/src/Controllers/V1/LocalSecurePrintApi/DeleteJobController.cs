@@ -33,7 +33,7 @@ namespace CalleNix.Controllers.V1.LocalSecurePrintApi
             }
             catch (Exception ex)
             {
-                var result = new ReleaserApiResponse { Result = ReleaserRequestResult.Failed, ErrorDescription = ex.Message };
+                var result = new ReleaserApiResponse { Result = ReleaserRequestResult.Fail, ErrorDescription = ex.Message };
                 var stringResult = JsonSerializer.Serialize(result);
                 return Content(stringResult, "text/json");
             }

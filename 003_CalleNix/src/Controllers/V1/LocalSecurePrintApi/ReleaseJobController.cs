@@ -52,7 +52,7 @@ public class ReleaseJobController : ControllerBase
                 return;
             });
 
-            var retObj = JsonSerializer.Serialize(new ReleaserApiResponse() { Result = ReleaserRequestResult.REQUEST_ACCEPTED_SUCCESSFULLY });
+            var retObj = JsonSerializer.Serialize(new ReleaserApiResponse() { Result = ReleaserRequestResult.Success });
 
             return Content(retObj, "text/json");
         }
@@ -60,7 +60,7 @@ public class ReleaseJobController : ControllerBase
         {
             var retObj = JsonSerializer.Serialize(new ReleaserApiResponse()
             {
-                Result = ReleaserRequestResult.REQUEST_FAILED,
+                Result = ReleaserRequestResult.Fail,
                 ErrorDescription = e.Message
             });
 
