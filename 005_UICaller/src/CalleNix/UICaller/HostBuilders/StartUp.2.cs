@@ -24,6 +24,8 @@ using CalleNix.Infra.SignalR.Agent;
 using CalleNix.Infra.SignalR.Agent.Factories;
 using CalleNix.Infra.Native.QtPopUp;
 
+using IHttpClientFactory = CalleNix.Domain.Web.IHttpClientFactory;
+using IPortUtils = CalleNix.Domain.Commons.IPortUtils;
 namespace CalleNix.UICaller.HostBuilders
 {
   public static class StartUp
