@@ -30,14 +30,13 @@ public class TorrelioPrintReleaser : ITorrelioPrintReleaser
 
         var localStationPrintOutput = await releaserHttpClient.AddDocument_v2(param, cToken);
 
-        // Only RetainedLocally and Success go on. Any other result throws with the releaser's own
-        // description.
-        if (localStationPrintOutput.Result is not ReleaserRequestResult.Release and not ReleaserRequestResult.Success)
+        // Only Success goes on. Any other result throws with the releaser's own description.
+        if (localStationPrintOutput.Result is not ReleaserRequestResult.Success)
             throw new JobProcessException($"Error in local secure print. {localStationPrintOutput.ErrorDescription}");
 
-        // Success leaves the flag alone. Only RetainedLocally marks the job, and
+        // Success means the releaser holds the document locally; that marks the job, and
         // RemoveLocalJobFromCatalog requires that mark.
-        if (localStationPrintOutput.Result is ReleaserRequestResult.Release)
+        if (localStationPrintOutput.Result is ReleaserRequestResult.Success)
         {
             JobContext.Logger.Information("Job is retained locally");
             job.SecurePrint.IsRetainedLocally = true;
