@@ -126,6 +126,7 @@ public class AdminApiTests
 
         var unknown = await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = "999999", Value = true });
         Assert.Equal(ErrorCodes.PrintQueueNotFound, await ErrorOf(unknown));
+        await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = id, Value = true });
     }
 
     [Fact]

@@ -1,0 +1,134 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using CalleNix.Domain.Defaults;
+using Xunit;
+
+namespace CalleNix.Tests.Service;
+
+/// <summary>
+/// A print job as a user sends it: lp to the CUPS queue testq, whose device (socket://127.0.0.1:9100,
+/// the test printer of .ci/run) is routed through the agent's torrelio:// backend.
+/// </summary>
+[Collection(nameof(RunningService))]
+public class CupsPrintJobTests
+{
+    private const string Queue = "testq";
+    private const string PrinterOutput = "/var/spool/test-printer/testq.out";
+
+    private static readonly HttpClient Cups = new(new SocketsHttpHandler
+    {
+        ConnectCallback = async (_, cToken) =>
+        {
+            var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+            await socket.ConnectAsync(new UnixDomainSocketEndPoint(ServiceDefaults.UnixHttpSocketPath), cToken);
+            return new NetworkStream(socket, true);
+        }
+    }) { BaseAddress = new Uri("http://localhost/api/v1/") };
+
+    private static string Run(string program, string args)
+    {
+        using var process = Process.Start(new ProcessStartInfo(program, args) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        return output;
+    }
+
+    private static async Task<bool> Eventually(Func<bool> condition, int seconds = 60)
+    {
+        for (var i = 0; i < seconds * 2 && !condition(); i++)
+            await Task.Delay(500);
+        return condition();
+    }
+
+    /// <summary>
+    /// The agent rewrites printers.conf when it starts; with no systemd to restart CUPS, cupsd is
+    /// told to reload it, then the agent re-reads the queues.
+    /// </summary>
+    private static async Task RouteQueueThroughAgent()
+    {
+        if (!Run("lpstat", $"-v {Queue}").Contains("torrelio://"))
+        {
+            await Cups.PostAsync("CupsChange", null);
+            Run("sh", "-c \"kill -HUP $(pgrep -x cupsd)\"");
+            Assert.True(await Eventually(() => Run("lpstat", $"-v {Queue}").Contains("torrelio://")));
+        }
+        await Cups.PostAsync("CupsChange", null);
+    }
+
+    private static string MakePdf()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"job-{Guid.NewGuid():N}.pdf");
+        var content = "BT /F1 24 Tf 72 720 Td (Hello agent) Tj ET";
+        var objects = new[]
+        {
+            "<< /Type /Catalog /Pages 2 0 R >>",
+            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> >>",
+            $"<< /Length {content.Length} >>\nstream\n{content}\nendstream",
+            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>"
+        };
+        var pdf = "%PDF-1.4\n";
+        var offsets = new List<int>();
+        for (var i = 0; i < objects.Length; i++)
+        {
+            offsets.Add(pdf.Length);
+            pdf += $"{i + 1} 0 obj\n{objects[i]}\nendobj\n";
+        }
+        var xref = pdf.Length;
+        pdf += $"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n" + string.Concat(offsets.Select(o => $"{o:D10} 00000 n \n"))
+            + $"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n";
+        File.WriteAllText(path, pdf);
+        return path;
+    }
+
+    private static int Print(string user)
+    {
+        var answer = Run("lp", $"-U {user} -d {Queue} {MakePdf()}");
+        return int.Parse(Regex.Match(answer, $@"{Queue}-(\d+)").Groups[1].Value);
+    }
+
+    private static string Alerts(int jobId)
+    {
+        var listing = Run("lpstat", $"-W completed -l -o {Queue}");
+        var block = Regex.Match(listing, $@"{Queue}-{jobId}\s[^\n]*\n(?:\t[^\n]*\n)*");
+        return Regex.Match(block.Value, @"Alerts: (\S+)").Groups[1].Value;
+    }
+
+    private static long OutputSize() => File.Exists(PrinterOutput) ? new FileInfo(PrinterOutput).Length : 0;
+
+    [Fact]
+    public async Task JobIsPrintedThroughTheAgentAndBilled()
+    {
+        await RouteQueueThroughAgent();
+        var before = OutputSize();
+
+        var jobId = Print("root");
+
+        Assert.True(await Eventually(() => OutputSize() > before));
+        Assert.True(await Eventually(() => Directory.GetFiles(ServiceDefaults.BillingFolder, $"{jobId}-*.billing").Length == 1));
+        Assert.Equal("processing-to-stop-point", Alerts(jobId));
+    }
+
+    [Fact]
+    public async Task JobRefusedByTheHostForQuotaIsCancelledInCups()
+    {
+        await RouteQueueThroughAgent();
+        var before = OutputSize();
+
+        var jobId = Print("carol");
+
+        Assert.True(await Eventually(() => Alerts(jobId) == "job-canceled-by-user"));
+        Assert.Equal(before, OutputSize());
+    }
+
+    [Fact]
+    public async Task JobWithANonNumericIdIsRefused()
+    {
+        var response = await Cups.PostAsJsonAsync("CupsJob", new JsonObject { ["JobId"] = "abc", ["PrinterName"] = Queue });
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+    }
+}
