@@ -14,7 +14,7 @@ namespace CalleNix.Tests.Service;
 /// the test printer of .ci/run) is routed through the agent's torrelio:// backend.
 /// </summary>
 [Collection(nameof(RunningService))]
-public class CupsPrintJobTests
+public class CupsPrintJobTests(RunningService service)
 {
     private const string Queue = "testq";
     private const string PrinterOutput = "/var/spool/test-printer/testq.out";
@@ -50,12 +50,14 @@ public class CupsPrintJobTests
     /// </summary>
     private static async Task RouteQueueThroughAgent()
     {
-        if (!Run("lpstat", $"-v {Queue}").Contains("torrelio://"))
+        for (var i = 0; i < 20 && !Run("lpstat", $"-v {Queue}").Contains("torrelio://"); i++)
         {
             await Cups.PostAsync("CupsChange", null);
+            await Task.Delay(1000);
             Run("sh", "-c \"kill -HUP $(pgrep -x cupsd)\"");
-            Assert.True(await Eventually(() => Run("lpstat", $"-v {Queue}").Contains("torrelio://")));
+            await Task.Delay(2000);
         }
+        Assert.Contains("torrelio://", Run("lpstat", $"-v {Queue}"));
         await Cups.PostAsync("CupsChange", null);
     }
 
@@ -123,6 +125,43 @@ public class CupsPrintJobTests
 
         Assert.True(await Eventually(() => Alerts(jobId) == "job-canceled-by-user"));
         Assert.Equal(before, OutputSize());
+    }
+
+    [Fact]
+    public async Task ChargebackPopUpAnsweredInTheUsersSessionDecidesTheJob()
+    {
+        await RouteQueueThroughAgent();
+        // alice's session runs the UICaller; the CalleNixPopup stand-in answers from this file.
+        var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"alice-{Guid.NewGuid():N}")).FullName;
+        File.SetUnixFileMode(folder, (UnixFileMode)0b111_111_111);
+        var answers = Path.Combine(folder, "answers.json");
+        File.WriteAllText(answers, """{"ChargeBack": {"UserAction": "Cancel"}}""");
+        var uiCaller = Path.Combine(AppContext.BaseDirectory, "CalleNix.UICaller.dll");
+        using var session = Process.Start("su", $"alice -c \"CALLENIXPOPUP_ANSWERS={answers} exec dotnet {uiCaller}\"")!;
+        try
+        {
+            var clients = (CalleNix.Domain.Features.PopUps.Hubs.IPopUpClients)service.Host.Services.GetService(typeof(CalleNix.Domain.Features.PopUps.Hubs.IPopUpClients))!;
+            Assert.True(await Eventually(() => clients.GetUser("alice", Environment.MachineName) != null));
+
+            var before = OutputSize();
+            var cancelled = Print("alice");
+            Assert.True(await Eventually(() => Alerts(cancelled) == "job-canceled-by-user"));
+            Assert.Equal(before, OutputSize());
+            Assert.Contains("\"ChargeBack\"", File.ReadAllText(Path.Combine(folder, "callenix-popup.log")));
+
+            File.WriteAllText(answers, """{"ChargeBack": {"UserAction": "Ok", "CorporateAccount": true, "AccountId": 2}}""");
+            var printed = Print("alice");
+            Assert.True(await Eventually(() => OutputSize() > before));
+            // The Host stand-in keeps each debit it makes: this one is charged to account 2.
+            var debits = Path.Combine(RunningService.RepoRoot, "stubs", "HostReleaser", "received", "debits");
+            Assert.True(await Eventually(() => Directory.GetFiles(debits).Select(File.ReadAllText)
+                .Any(d => d.Contains($"\"jobId\": {printed},") && d.Contains("\"accountId\": 2,"))));
+        }
+        finally
+        {
+            Run("pkill", "-u alice -f CalleNix.UICaller");
+            session.WaitForExit(10000);
+        }
     }
 
     [Fact]
