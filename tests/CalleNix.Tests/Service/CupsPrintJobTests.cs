@@ -87,9 +87,11 @@ public class CupsPrintJobTests(RunningService service)
         return path;
     }
 
-    private static int Print(string user)
+    private static int Print(string user) => Print(user, MakePdf());
+
+    private static int Print(string user, string pdf)
     {
-        var answer = Run("lp", $"-U {user} -d {Queue} {MakePdf()}");
+        var answer = Run("lp", $"-U {user} -d {Queue} {pdf}");
         return int.Parse(Regex.Match(answer, $@"{Queue}-(\d+)").Groups[1].Value);
     }
 
@@ -108,11 +110,23 @@ public class CupsPrintJobTests(RunningService service)
         await RouteQueueThroughAgent();
         var before = OutputSize();
 
-        var jobId = Print("root");
+        var pdf = MakePdf();
+        var jobId = Print("root", pdf);
 
         Assert.True(await Eventually(() => OutputSize() > before));
         Assert.True(await Eventually(() => Directory.GetFiles(ServiceDefaults.BillingFolder, $"{jobId}-*.billing").Length == 1));
         Assert.Equal("processing-to-stop-point", Alerts(jobId));
+
+        // The print log with this job reaches the Host stand-in.
+        using var admin = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
+        var adminApi = $"https://127.0.0.1:{ServiceDefaults.CalleNixAdminPortHttps}/api/v1/admin";
+        var secret = Uri.EscapeDataString(File.ReadAllText(ServiceDefaults.JwtSecretPath).Trim());
+        var token = await (await admin.PostAsync($"{adminApi}/token?secret={secret}", null)).Content.ReadAsStringAsync();
+        admin.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync($"{adminApi}/print-log")).StatusCode);
+        var printLogs = Path.Combine(RunningService.RepoRoot, "stubs", "HostReleaser", "received", "print-logs");
+        Assert.True(await Eventually(() => Directory.Exists(printLogs)
+            && Directory.GetFiles(printLogs).Any(f => File.ReadAllText(f).Contains(Path.GetFileName(pdf)))));
     }
 
     [Fact]
