@@ -11,7 +11,7 @@ namespace CalleNix.Tests.Service;
 /// What the Linux hosted services do once the service has started on this machine.
 /// </summary>
 [Collection(nameof(RunningService))]
-public class BackgroundServicesTests
+public class BackgroundServicesTests(RunningService service)
 {
     private static async Task<bool> Eventually(Func<bool> condition)
     {
@@ -55,6 +55,30 @@ public class BackgroundServicesTests
         finally
         {
             File.WriteAllText(ServiceDefaults.ToolSettingsJsonPath, original);
+        }
+    }
+
+    [Fact]
+    public async Task PrinterAddedInCupsReachesTheAgentThroughItsRegisteredNotifier()
+    {
+        static string Run(string program, string args)
+        {
+            using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(program, args) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+            var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            return output;
+        }
+
+        Assert.True(await Eventually(() => Run(ServiceDefaults.TorrelioIppTools, "list-notifiers").Contains("torrelio-notifier://agent")));
+        var cache = (CalleNix.Domain.Features.PrinterMonitoring.IPrintersCache)service.Host.Services.GetService(typeof(CalleNix.Domain.Features.PrinterMonitoring.IPrintersCache))!;
+        try
+        {
+            Run("lpadmin", "-p notifyq -E -v socket://127.0.0.1:9100");
+            Assert.True(await Eventually(() => cache.GetAllCacheByName().ContainsKey("notifyq")));
+        }
+        finally
+        {
+            Run("lpadmin", "-x notifyq");
         }
     }
 
