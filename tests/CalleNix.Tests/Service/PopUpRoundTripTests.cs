@@ -46,4 +46,46 @@ public class PopUpRoundTripTests(RunningService service)
             await uiCaller.StopAsync();
         }
     }
+
+    [Fact]
+    public async Task LegacyLiteRequestBecomesAPopUpAndItsAnswerGoesBackEncrypted()
+    {
+        var answers = Path.Combine(Path.GetTempPath(), $"lite-answers-{Guid.NewGuid():N}.json");
+        File.WriteAllText(answers, """{"Auth": {"UserAction": "Ok", "User": "alice", "Password": "alice-pw", "Domain": "LOCAL"}}""");
+        Environment.SetEnvironmentVariable("CALLENIXPOPUP_ANSWERS", answers);
+
+        using var uiCaller = Host.CreateDefaultBuilder()
+            .ConfigureServices((context, services) => StartUp.ConfigureServices(context, services))
+            .Build();
+        await uiCaller.StartAsync();
+        try
+        {
+            var clients = service.Host.Services.GetRequiredService<CalleNix.Domain.Features.PopUps.Hubs.IPopUpClients>();
+            for (var i = 0; i < 60 && clients.GetLocalUsers().Count == 0; i++)
+                await Task.Delay(500);
+
+            // The legacy client's request, encrypted with the agent's own legacy keyring.
+            var keyring = service.Host.Services.GetRequiredService<CalleNix.Domain.Legacy.Crypto.IKeyringLegacy>();
+            var request = System.Text.Json.JsonSerializer.Serialize(new Dictionary<string, string>
+            {
+                ["function"] = "authentication", ["UserName"] = Environment.UserName, ["PopupExpiration"] = "30000",
+                ["doc_name"] = "report.pdf", ["printer_name"] = "office", ["DomainList"] = "LOCAL"
+            });
+            var body = Convert.ToBase64String(keyring.Encrypt(System.Text.Json.JsonSerializer.Serialize(new[] { request })));
+
+            using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
+            var response = await http.PostAsync($"https://127.0.0.1:{CalleNix.Domain.Defaults.ServiceDefaults.CalleNixPortHttps}/JalvaTec/torrelioPrint/Agent/LiteCommunication",
+                new StringContent(body));
+            var encrypted = await response.Content.ReadAsStringAsync();
+            var answer = System.Text.Json.Nodes.JsonNode.Parse(keyring.Decrypt(Convert.FromBase64String(encrypted)))!;
+
+            Assert.Equal("1", answer["UserAction"]!.GetValue<string>());
+            Assert.Equal("alice", answer["userName"]!.GetValue<string>());
+            Assert.Equal("alice-pw", answer["password"]!.GetValue<string>());
+        }
+        finally
+        {
+            await uiCaller.StopAsync();
+        }
+    }
 }
