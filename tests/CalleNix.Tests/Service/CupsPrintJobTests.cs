@@ -179,6 +179,48 @@ public class CupsPrintJobTests(RunningService service)
     }
 
     [Fact]
+    public async Task QuotaDebitedForAJobIsGivenBackWhenTheJobDoesNotPrint()
+    {
+        await RouteQueueThroughAgent();
+        var received = Path.Combine(RunningService.RepoRoot, "stubs", "HostReleaser", "received");
+        var spool = MakePdf();
+
+        // The backend's request for a job of dave, whose cost quota the Host debits.
+        async Task<string> Debited(int jobId)
+        {
+            var job = new JsonObject
+            {
+                ["JobId"] = jobId.ToString(), ["UserName"] = "dave", ["PrinterName"] = Queue, ["JobTitle"] = "report.pdf",
+                ["Copies"] = 1, ["AdditionalOptions"] = "", ["CupsPdfPath"] = spool, ["OriginatingHost"] = "localhost",
+                ["UserInfo"] = new JsonObject { ["Name"] = "dave" }, ["PrinterInfo"] = new JsonObject { ["PrinterName"] = Queue }
+            };
+            Assert.Equal(HttpStatusCode.OK, (await Cups.PostAsJsonAsync("CupsJob", job)).StatusCode);
+            var debit = Directory.GetFiles(Path.Combine(received, "debits")).Single(f => File.ReadAllText(f).Contains($"\"jobId\": {jobId},"));
+            return Path.GetFileNameWithoutExtension(debit);
+        }
+        bool Reversed(string debitId) =>
+            Directory.Exists(Path.Combine(received, "cancellations"))
+            && Directory.GetFiles(Path.Combine(received, "cancellations"), $"*_{debitId}.json").Length == 1;
+
+        var baseId = Random.Shared.Next(100000, 900000);
+
+        // The device failed: the backend reports a non-zero exit code.
+        var failed = await Debited(baseId);
+        await Cups.PostAsync($"EndCupsJob?jobId={baseId}&exitCode=5", null);
+        Assert.True(await Eventually(() => Reversed(failed)));
+
+        // CUPS cancelled the job.
+        var cancelled = await Debited(baseId + 1);
+        await Cups.PostAsJsonAsync("CancelJob", new JsonObject { ["JobId"] = (baseId + 1).ToString(), ["UserName"] = "dave", ["PrinterName"] = Queue });
+        Assert.True(await Eventually(() => Reversed(cancelled)));
+
+        // A legacy client asked for the reversal.
+        var legacy = await Debited(baseId + 2);
+        await Cups.PostAsJsonAsync("/JalvaTec/torrelioPrint/Agent/Job/ReversalJob", new[] { (baseId + 2).ToString(), "0" });
+        Assert.True(await Eventually(() => Reversed(legacy)));
+    }
+
+    [Fact]
     public async Task JobWithANonNumericIdIsRefused()
     {
         var response = await Cups.PostAsJsonAsync("CupsJob", new JsonObject { ["JobId"] = "abc", ["PrinterName"] = Queue });
