@@ -98,7 +98,7 @@ namespace CalleNix.Application.Services.ServerSide
             Guid guid = Guid.NewGuid();
 
             string extension = Path.GetExtension(formFile.FileName);
-            string filePath = Path.Combine(ServiceDefaults.UploadedSplsFolder, $"{guid}.{extension}");
+            string filePath = Path.Combine(ServiceDefaults.UploadedSplsFolder, $"{guid}{extension}");
             await fileStream.CopyFormFileDataToAsync(formFile, filePath);
 
             return filePath;
