@@ -28,8 +28,8 @@ public class AdminApiTests
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
     }
 
-    private static async Task<ErrorCodes> ErrorOf(HttpResponseMessage response) =>
-        (ErrorCodes)(await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("result").GetInt32();
+    internal static async Task<ErrorCodes> ErrorOf(HttpResponseMessage response) =>
+        (await response.Content.ReadFromJsonAsync<CalleNix.Domain.Models.ApiErrorResult>())!.Result;
 
     [Fact]
     public async Task TokenNeedsTheSecretAndTheAdminPort()

@@ -29,7 +29,7 @@ public class CupsPrintJobTests(RunningService service)
         }
     }) { BaseAddress = new Uri("http://localhost/api/v1/") };
 
-    private static string Run(string program, string args)
+    internal static string Run(string program, string args)
     {
         using var process = Process.Start(new ProcessStartInfo(program, args) { RedirectStandardOutput = true, RedirectStandardError = true })!;
         var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
@@ -37,7 +37,7 @@ public class CupsPrintJobTests(RunningService service)
         return output;
     }
 
-    private static async Task<bool> Eventually(Func<bool> condition, int seconds = 60)
+    internal static async Task<bool> Eventually(Func<bool> condition, int seconds = 60)
     {
         for (var i = 0; i < seconds * 2 && !condition(); i++)
             await Task.Delay(500);
@@ -61,7 +61,7 @@ public class CupsPrintJobTests(RunningService service)
         await Cups.PostAsync("CupsChange", null);
     }
 
-    private static string MakePdf()
+    internal static string MakePdf()
     {
         var path = Path.Combine(Path.GetTempPath(), $"job-{Guid.NewGuid():N}.pdf");
         var content = "BT /F1 24 Tf 72 720 Td (Hello agent) Tj ET";
