@@ -17,7 +17,7 @@ namespace CalleNix.Tests.Service;
 public class CupsPrintJobTests(RunningService service)
 {
     private const string Queue = "testq";
-    private const string PrinterOutput = "/var/spool/test-printer/testq.out";
+    internal const string PrinterOutput = "/var/spool/test-printer/testq.out";
 
     private static readonly HttpClient Cups = new(new SocketsHttpHandler
     {
@@ -29,7 +29,7 @@ public class CupsPrintJobTests(RunningService service)
         }
     }) { BaseAddress = new Uri("http://localhost/api/v1/") };
 
-    private static string Run(string program, string args)
+    internal static string Run(string program, string args)
     {
         using var process = Process.Start(new ProcessStartInfo(program, args) { RedirectStandardOutput = true, RedirectStandardError = true })!;
         var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
@@ -37,7 +37,7 @@ public class CupsPrintJobTests(RunningService service)
         return output;
     }
 
-    private static async Task<bool> Eventually(Func<bool> condition, int seconds = 60)
+    internal static async Task<bool> Eventually(Func<bool> condition, int seconds = 60)
     {
         for (var i = 0; i < seconds * 2 && !condition(); i++)
             await Task.Delay(500);
@@ -48,16 +48,16 @@ public class CupsPrintJobTests(RunningService service)
     /// The agent rewrites printers.conf when it starts; with no systemd to restart CUPS, cupsd is
     /// told to reload it, then the agent re-reads the queues.
     /// </summary>
-    private static async Task RouteQueueThroughAgent()
+    internal static async Task RouteQueueThroughAgent(string queue = Queue)
     {
-        for (var i = 0; i < 20 && !Run("lpstat", $"-v {Queue}").Contains("torrelio://"); i++)
+        for (var i = 0; i < 20 && !Run("lpstat", $"-v {queue}").Contains("torrelio://"); i++)
         {
             await Cups.PostAsync("CupsChange", null);
             await Task.Delay(1000);
             Run("sh", "-c \"kill -HUP $(pgrep -x cupsd)\"");
             await Task.Delay(2000);
         }
-        Assert.Contains("torrelio://", Run("lpstat", $"-v {Queue}"));
+        Assert.Contains("torrelio://", Run("lpstat", $"-v {queue}"));
         await Cups.PostAsync("CupsChange", null);
     }
 
@@ -102,7 +102,7 @@ public class CupsPrintJobTests(RunningService service)
         return Regex.Match(block.Value, @"Alerts: (\S+)").Groups[1].Value;
     }
 
-    private static long OutputSize() => File.Exists(PrinterOutput) ? new FileInfo(PrinterOutput).Length : 0;
+    internal static long OutputSize() => File.Exists(PrinterOutput) ? new FileInfo(PrinterOutput).Length : 0;
 
     [Fact]
     public async Task JobIsPrintedThroughTheAgentAndBilled()
