@@ -8,6 +8,7 @@ using System.Text.Json.Nodes;
 using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.Defaults;
 using Xunit;
+using static CalleNix.Tests.Service.Waiting;
 
 namespace CalleNix.Tests.Service;
 
@@ -127,6 +128,24 @@ public class AdminApiTests
         var unknown = await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = "999999", Value = true });
         Assert.Equal(ErrorCodes.PrintQueueNotFound, await ErrorOf(unknown));
         await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = id, Value = true });
+    }
+
+    [Fact]
+    public async Task ErrorLogHoldsTheErrorsTheServiceLogged()
+    {
+        // Once started, the agent asks systemctl to start CUPS; with no systemd here the call fails and is logged.
+        Assert.True(await Eventually(async () =>
+            WebUtility.HtmlDecode(await client.GetStringAsync($"{Admin}/errors")).Contains("systemctl \"start\" \"cups\" failed")));
+
+        using var anonymous = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
+        Assert.Equal(HttpStatusCode.Unauthorized, (await anonymous.GetAsync($"{Admin}/errors")).StatusCode);
+    }
+
+    [Fact]
+    public async Task RetentionGroupsListTheCupsQueues()
+    {
+        Assert.True(await Eventually(async () =>
+            (await client.GetFromJsonAsync<string[]>($"{Admin}/retention-groups"))!.Contains("testq")));
     }
 
     [Fact]

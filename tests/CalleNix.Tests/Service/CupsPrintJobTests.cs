@@ -1,11 +1,15 @@
 using System.Diagnostics;
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using CalleNix.Domain.Defaults;
+using CalleNix.Domain.Models.Settings;
+using Microsoft.Extensions.Options;
 using Xunit;
+using static CalleNix.Tests.Service.Waiting;
 
 namespace CalleNix.Tests.Service;
 
@@ -35,13 +39,6 @@ public class CupsPrintJobTests(RunningService service)
         var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
         process.WaitForExit();
         return output;
-    }
-
-    private static async Task<bool> Eventually(Func<bool> condition, int seconds = 60)
-    {
-        for (var i = 0; i < seconds * 2 && !condition(); i++)
-            await Task.Delay(500);
-        return condition();
     }
 
     /// <summary>
@@ -89,9 +86,9 @@ public class CupsPrintJobTests(RunningService service)
 
     private static int Print(string user) => Print(user, MakePdf());
 
-    private static int Print(string user, string pdf)
+    private static int Print(string user, string pdf, string options = "")
     {
-        var answer = Run("lp", $"-U {user} -d {Queue} {pdf}");
+        var answer = Run("lp", $"-U {user} -d {Queue} {options} {pdf}");
         return int.Parse(Regex.Match(answer, $@"{Queue}-(\d+)").Groups[1].Value);
     }
 
@@ -100,6 +97,16 @@ public class CupsPrintJobTests(RunningService service)
         var listing = Run("lpstat", $"-W completed -l -o {Queue}");
         var block = Regex.Match(listing, $@"{Queue}-{jobId}\s[^\n]*\n(?:\t[^\n]*\n)*");
         return Regex.Match(block.Value, @"Alerts: (\S+)").Groups[1].Value;
+    }
+
+    private static async Task<HttpClient> AdminClient()
+    {
+        var admin = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true })
+            { BaseAddress = new Uri($"https://127.0.0.1:{ServiceDefaults.CalleNixAdminPortHttps}/api/v1/admin/") };
+        var secret = Uri.EscapeDataString(File.ReadAllText(ServiceDefaults.JwtSecretPath).Trim());
+        var token = await (await admin.PostAsync($"token?secret={secret}", null)).Content.ReadAsStringAsync();
+        admin.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return admin;
     }
 
     private static long OutputSize() => File.Exists(PrinterOutput) ? new FileInfo(PrinterOutput).Length : 0;
@@ -118,12 +125,8 @@ public class CupsPrintJobTests(RunningService service)
         Assert.Equal("processing-to-stop-point", Alerts(jobId));
 
         // The print log with this job reaches the Host stand-in.
-        using var admin = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
-        var adminApi = $"https://127.0.0.1:{ServiceDefaults.CalleNixAdminPortHttps}/api/v1/admin";
-        var secret = Uri.EscapeDataString(File.ReadAllText(ServiceDefaults.JwtSecretPath).Trim());
-        var token = await (await admin.PostAsync($"{adminApi}/token?secret={secret}", null)).Content.ReadAsStringAsync();
-        admin.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync($"{adminApi}/print-log")).StatusCode);
+        using var admin = await AdminClient();
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("print-log")).StatusCode);
         var printLogs = Path.Combine(RunningService.RepoRoot, "stubs", "HostReleaser", "received", "print-logs");
         Assert.True(await Eventually(() => Directory.Exists(printLogs)
             && Directory.GetFiles(printLogs).Any(f => File.ReadAllText(f).Contains(Path.GetFileName(pdf)))));
@@ -218,6 +221,44 @@ public class CupsPrintJobTests(RunningService service)
         var legacy = await Debited(baseId + 2);
         await Cups.PostAsJsonAsync("/JalvaTec/torrelioPrint/Agent/Job/ReversalJob", new[] { (baseId + 2).ToString(), "0" });
         Assert.True(await Eventually(() => Reversed(legacy)));
+    }
+
+    [Fact]
+    public async Task LegacyRecordSentForTheNextJobIsTakenUpByThatJob()
+    {
+        await RouteQueueThroughAgent();
+        using var admin = await AdminClient();
+        var settings = (IOptionsMonitor<AgentSettings>)service.Host.Services.GetService(typeof(IOptionsMonitor<AgentSettings>))!;
+        const string processJob = "/JalvaTec/torrelioPrint/Agent/Job/ProcessJob";
+        // The record is matched to the CUPS job by its id: the job is held until its record is in.
+        var jobId = Print("root", MakePdf(), "-H hold");
+        try
+        {
+            Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("agent-settings", new { Key = "ServerWithLegacySupport", Value = "true" })).StatusCode);
+            Assert.True(await Eventually(() => settings.CurrentValue.ServerWithLegacySupport));
+            // The job's machine is asked whether it runs an agent (for legacy pop-ups): localhost keeps that on this machine.
+            var record = new JsonObject
+            {
+                ["JobId"] = jobId, ["domain"] = "localhost", ["user"] = "dave", ["jobName"] = "legacy job", ["machineName"] = "localhost",
+                ["copies"] = 1, ["monoPages"] = 1, ["paper"] = 9, ["quality"] = 600
+            };
+            Assert.Equal(HttpStatusCode.OK, (await Cups.PostAsJsonAsync(processJob, new[] { record.ToJsonString() })).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Cups.PostAsJsonAsync(processJob, new[] { "null" })).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Cups.PostAsJsonAsync(processJob, Array.Empty<string>())).StatusCode);
+
+            var before = OutputSize();
+            Run("lp", $"-i {Queue}-{jobId} -H resume");
+            Assert.True(await Eventually(() => OutputSize() > before));
+            var debits = Path.Combine(RunningService.RepoRoot, "stubs", "HostReleaser", "received", "debits");
+            Assert.True(await Eventually(() => Directory.GetFiles(debits).Select(File.ReadAllText).Any(d =>
+                d.Contains($"\"jobId\": {jobId},") && d.Contains("\"Logon\": \"dave\"") && d.Contains("\"docTitle\": \"legacy job\""))));
+        }
+        finally
+        {
+            Run("cancel", $"{Queue}-{jobId}");
+            await admin.DeleteAsync("agent-settings?key=ServerWithLegacySupport");
+            Assert.True(await Eventually(() => !settings.CurrentValue.ServerWithLegacySupport));
+        }
     }
 
     [Fact]

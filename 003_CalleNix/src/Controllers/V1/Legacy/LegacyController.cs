@@ -32,10 +32,9 @@ public class LegacyController : ControllerBase
         string[] value,
         CancellationToken cToken)
     {
-        Log.Debug("[POST] /JalvaTec/torrelioPrint/Agent/Job/ProcessJob called with value: {Value}", value[0]);
-
         try
         {
+            Log.Debug("[POST] /JalvaTec/torrelioPrint/Agent/Job/ProcessJob called with value: {Value}", value[0]);
             var jobAccountingInfo = JsonSerializer.Deserialize<JobAccountingInfo>(value[0]);
 
             if (jobAccountingInfo is null)
