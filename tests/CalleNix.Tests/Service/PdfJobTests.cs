@@ -19,6 +19,7 @@ using Microsoft.Extensions.Options;
 using PdfSharp.Drawing;
 using Xunit;
 using static CalleNix.Tests.Service.CupsPrintJobTests;
+using static CalleNix.Tests.Service.Waiting;
 
 namespace CalleNix.Tests.Service;
 
@@ -106,20 +107,10 @@ public class PdfJobTests(RunningService service)
         return Run("pdftotext", $"{path} -");
     }
 
-    private static async Task<HttpClient> Admin()
-    {
-        var client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true })
-            { BaseAddress = new Uri($"https://127.0.0.1:{ServiceDefaults.CalleNixAdminPortHttps}/api/v1/admin/") };
-        var secret = Uri.EscapeDataString(File.ReadAllText(ServiceDefaults.JwtSecretPath).Trim());
-        var token = await (await client.PostAsync($"token?secret={secret}", null)).Content.ReadAsStringAsync();
-        client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
-        return client;
-    }
-
     /// <summary>Sets an agent setting through the admin API and waits until the service reads it.</summary>
     private async Task SetAgentSetting(string key, bool value)
     {
-        using var admin = await Admin();
+        using var admin = await AdminClient();
         var response = value
             ? await admin.PostAsJsonAsync("agent-settings", new { Key = key, Value = "true" })
             : await admin.DeleteAsync($"agent-settings?key={key}");
@@ -131,7 +122,7 @@ public class PdfJobTests(RunningService service)
     /// <summary>Local secure print on for the queue and in the tool settings, through the admin API.</summary>
     private async Task EnableSecurePrint(bool enable)
     {
-        using var admin = await Admin();
+        using var admin = await AdminClient();
         JsonNode? queue = null;
         Assert.True(await Eventually(() => (queue = admin.GetFromJsonAsync<JsonArray>("print-queues").Result!
             .FirstOrDefault(q => q!["name"]!.GetValue<string>() == Queue)) != null, 30));
