@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using CalleNix.Domain.Defaults;
 using Xunit;
 
@@ -22,7 +23,13 @@ public class QuotaViewerTests
         var login = await client.PostAsJsonAsync($"{Api}/Login", new { Logon = "alice", DomainName = "LOCAL" });
         Assert.Equal(HttpStatusCode.OK, login.StatusCode);
         var result = await login.Content.ReadFromJsonAsync<JsonElement>();
-        Assert.Equal(100, result.GetProperty("corporate").GetProperty("pagesBalance").GetInt32());
+        // The balance the Host stand-in keeps now: other tests' jobs of alice may have been debited.
+        var standIn = Path.Combine(RunningService.RepoRoot, "stubs", "HostReleaser");
+        var kept = Path.Combine(standIn, "received", "quotas.json");
+        var users = File.Exists(kept) ? JsonNode.Parse(File.ReadAllText(kept))!.AsArray()
+            : JsonNode.Parse(File.ReadAllText(Path.Combine(standIn, "data.json")))!["Users"]!.AsArray();
+        var balance = users.First(u => u!["Logon"]!.GetValue<string>() == "alice")!["Quota"]!["PagesBalance"]!.GetValue<int>();
+        Assert.Equal(balance, result.GetProperty("corporate").GetProperty("pagesBalance").GetInt32());
         var sessionId = result.GetProperty("sessionId").GetString();
         Assert.False(string.IsNullOrEmpty(sessionId));
 
