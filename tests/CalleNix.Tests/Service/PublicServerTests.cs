@@ -63,7 +63,7 @@ public class PublicServerTests
         Assert.Equal(ErrorCodes.WrongDriver, await AdminApiTests.ErrorOf(await Print(station, pdf, "HP Universal Printing PCL 6")));
         Assert.Equal(HttpStatusCode.OK, (await Print(station, pdf)).StatusCode);
         // The test printer of the public server's testq writes what CUPS sends it.
-        Assert.True(await CupsPrintJobTests.Eventually(() => OutputSize() >= before + pdf.Length));
+        Assert.True(await Waiting.Eventually(() => OutputSize() >= before + pdf.Length));
         Assert.Equal(before + pdf.Length, OutputSize());
         Assert.Equal(pdf, File.ReadAllBytes(PrinterOutput)[(int)before..]);
 
