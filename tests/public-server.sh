@@ -12,7 +12,8 @@
 #   - its own settings, work and log folders, CUPS configuration, spool and run folders: folders of
 #     $STATE bound over /etc/torrelio-print-agent, /var/lib/torrelio-print-agent,
 #     /var/log/torrelio-print-agent, /etc/cups, /var/spool/cups (the agent's socket), /run/cups,
-#     /var/cache/cups and /var/log/cups;
+#     /var/cache/cups and /var/log/cups, and this tree's CUPS backend stand-in over the installed one
+#     (/usr/lib/cups/backend/torrelio);
 #   - its own cupsd with the queue testq on its own test printer (127.0.0.1:9100 of the namespace,
 #     writing to $STATE/testq.out), routed through the agent's CUPS backend as on the station;
 #   - its own PostgreSQL instance (user postgres, password postgres) on 127.0.0.1 and 10.200.16.2;
@@ -75,15 +76,18 @@ start_agent() {
 }
 
 # The agent rewrites the queues' device URIs in printers.conf when it starts; with no systemd to
-# restart CUPS, cupsd is told to reload them, as on the station.
+# restart CUPS, cupsd is told to reload them, as on the station. Should cupsd have written its own
+# printers.conf over the agent's first, the agent is started again.
+routed() { in_ns lpstat -v testq | grep -q torrelio://; }
 route_testq() {
-  for _ in $(seq 30); do
-    in_ns lpstat -v testq 2>/dev/null | grep -q torrelio:// && return 0
-    sleep 2
-    kill -HUP "$(cat "$STATE/cupsd.pid")"
-    sleep 2
+  for _ in 1 2 3; do
+    if wait_for 60 "the agent's device URIs" grep -q 'DeviceURI torrelio://' "$STATE/etc-cups/printers.conf"; then
+      kill -HUP "$(cat "$STATE/cupsd.pid")"
+      wait_for 20 "testq through the agent" routed && return 0
+    fi
+    stop agent; start_agent
   done
-  echo "public server: testq is not routed through the agent" >&2; return 1
+  return 1
 }
 
 down() {
@@ -119,6 +123,8 @@ up() {
   cp /etc/cups/cupsd.conf /etc/cups/cups-files.conf /etc/cups/raw.* "$STATE/etc-cups/"
   grep -q '^DirtyCleanInterval 0' "$STATE/etc-cups/cupsd.conf" || echo 'DirtyCleanInterval 0' >>"$STATE/etc-cups/cupsd.conf"
   for dir in $BOUND; do mkdir -p "$dir"; done
+  # This tree's CUPS backend stand-in, as install.sh installs it.
+  install -m 0700 stubs/CupsBackend/torrelio-backend "$STATE/torrelio-backend"
 
   # The network namespace, and a mount namespace inside it held by a sleeping process.
   ip netns add "$NS"
@@ -132,7 +138,8 @@ up() {
     touch "$state/mounted"; exec sleep infinity' bash "$STATE" \
     etc-torrelio=/etc/torrelio-print-agent lib-torrelio=/var/lib/torrelio-print-agent \
     log-torrelio=/var/log/torrelio-print-agent etc-cups=/etc/cups spool-cups=/var/spool/cups \
-    run-cups=/run/cups cache-cups=/var/cache/cups log-cups=/var/log/cups </dev/null >/dev/null 2>&1 &
+    run-cups=/run/cups cache-cups=/var/cache/cups log-cups=/var/log/cups \
+    torrelio-backend=/usr/lib/cups/backend/torrelio </dev/null >/dev/null 2>&1 &
   echo $! >"$STATE/holder.pid"
   wait_for 10 "the mount namespace" test -f "$STATE/mounted"
 

@@ -62,7 +62,7 @@ public class PdfJobTests(RunningService service)
     }
 
     /// <summary>Processes a held CUPS job of the user as the backend would post it.</summary>
-    private async Task<PrintJob> ProcessHeldJob(string user, string pdf, string queue = Queue)
+    internal async Task<PrintJob> ProcessHeldJob(string user, string pdf, string queue = Queue)
     {
         var answer = Run("lp", $"-H hold -U {user} -d {queue} {pdf}");
         var jobId = int.Parse(Regex.Match(answer, $@"{queue}-(\d+)").Groups[1].Value);

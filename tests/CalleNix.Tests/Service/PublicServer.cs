@@ -65,6 +65,16 @@ public static class PublicServer
         return station.PostAsync(query, form);
     }
 
+    /// <summary>Whether a line of the public server's service log holds all these parts.</summary>
+    public static bool LogHas(params string[] parts) =>
+        Directory.GetFiles("/var/lib/callenix-public-server/log-torrelio", "server-*.log", SearchOption.AllDirectories)
+            .SelectMany(f =>
+            {
+                using var reader = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                return reader.ReadToEnd().Split('\n');
+            })
+            .Any(line => parts.All(line.Contains));
+
     public static long OutputSize() => File.Exists(PrinterOutput) ? new FileInfo(PrinterOutput).Length : 0;
 
     /// <summary>The public server's database, reached at the namespace's address.</summary>

@@ -41,6 +41,8 @@ public class VirtualQueuesStep(
                 fileName = job.JobId + ".pdf";
                 uploadStream = new MemoryStream();
                 await job.PdfDocument.SaveAsync(uploadStream, cToken);
+                // The save leaves the stream at its end; the upload reads it from the start.
+                uploadStream.Position = 0;
             }
             else
             {
