@@ -92,10 +92,10 @@ public class PdfJobTests(RunningService service)
         : Directory.GetFiles(Path.Combine(Received, "documents")).Select(f => JsonNode.Parse(File.ReadAllText(f))!.AsObject())
             .SingleOrDefault(d => d["Input"]!["Title"]!.GetValue<string>() == title);
 
-    /// <summary>What the test printer got since it held that many bytes, from the PDF's header on.</summary>
+    /// <summary>What the test printer got since it held that many bytes, from the PDF's header on (none before its first job).</summary>
     private static byte[] PrintedSince(long before)
     {
-        var bytes = File.ReadAllBytes(PrinterOutput)[(int)before..];
+        var bytes = File.Exists(PrinterOutput) ? File.ReadAllBytes(PrinterOutput)[(int)before..] : [];
         var start = bytes.AsSpan().IndexOf("%PDF"u8);
         return start < 0 ? [] : bytes[start..];
     }
