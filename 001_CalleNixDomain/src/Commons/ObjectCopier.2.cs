@@ -34,8 +34,8 @@ public static class ObjectCopier
                 continue;
 
             // Private setters were skipped above. A protected or internal setter gets past that
-            // check, but GetSetMethod() without arguments then returns null and this line throws.
-            if ((destinationProperty.GetSetMethod().Attributes & MethodAttributes.Static) != 0)
+            // check, so the setter is looked up including non-public ones here.
+            if ((destinationProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) != 0)
                 continue;
 
             // A property is copied only when the source type can be assigned to the destination
