@@ -23,7 +23,7 @@ namespace CalleNix.Domain.Commons
 
                 if (pi2 == null || pi2.CanWrite == false) continue;
                 if (pi2.GetSetMethod(true) != null && pi2.GetSetMethod(true).IsPrivate) continue;
-                if ((pi2.GetSetMethod().Attributes & MethodAttributes.Static) != 0) continue;
+                if ((pi2.GetSetMethod(true).Attributes & MethodAttributes.Static) != 0) continue;
                 // Types must be assignable without conversion: int to long is skipped, while
                 // string to object is copied.
                 if (!pi2.PropertyType.IsAssignableFrom(pi.PropertyType)) continue;
