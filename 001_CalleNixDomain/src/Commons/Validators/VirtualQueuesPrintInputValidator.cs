@@ -25,7 +25,7 @@ public class VirtualQueuesPrintInputValidator : AbstractValidator<VirtualQueuesP
     {
         // The pattern is unanchored, so "v1.2.3-beta" passes; at least three dot-separated numbers
         // must appear. The timeout bounds matching time.
-        return Regex.Match(version, "[0-9]+\\.[0-9]+\\.[0-9]+", RegexOptions.None, TimeSpan.FromSeconds(5.0))
+        return version != null && Regex.Match(version, "[0-9]+\\.[0-9]+\\.[0-9]+", RegexOptions.None, TimeSpan.FromSeconds(5.0))
             .Success;
     }
 }
