@@ -8,19 +8,25 @@ public static class WinWorkFolderHelper
 {
     private static string LoadWorkFolder()
     {
-        // If the settings file is missing, or the platform is not Windows, the default folder is
-        // used. A malformed file makes JsonNode.Parse throw, which surfaces as a
-        // TypeInitializationException on first access.
+        // If the settings file is missing, unreadable or malformed, or the platform is not
+        // Windows, the default folder is used.
         if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ||
             !File.Exists(ServiceDefaults.AgentSettingsJsonPath))
             return @"C:\Windows\System32\config\systemprofile\AppData\Roaming\torrelio-print-agent";
 
-        var agentSettingsJson = File.ReadAllText(ServiceDefaults.AgentSettingsJsonPath);
-        var node = JsonNode.Parse(agentSettingsJson);
-        // The key is case-sensitive. A Workfolder that is missing or null falls back to the
-        // default folder.
-        return node?["Workfolder"]?.ToString() ??
-               @"C:\Windows\System32\config\systemprofile\AppData\Roaming\torrelio-print-agent";
+        try
+        {
+            var agentSettingsJson = File.ReadAllText(ServiceDefaults.AgentSettingsJsonPath);
+            var node = JsonNode.Parse(agentSettingsJson);
+            // The key is case-sensitive. A Workfolder that is missing or null falls back to the
+            // default folder.
+            return node?["Workfolder"]?.ToString() ??
+                   @"C:\Windows\System32\config\systemprofile\AppData\Roaming\torrelio-print-agent";
+        }
+        catch (Exception)
+        {
+            return @"C:\Windows\System32\config\systemprofile\AppData\Roaming\torrelio-print-agent";
+        }
     }
 
     public static string WinWorkfolder { get; } = LoadWorkFolder();

@@ -124,8 +124,9 @@ namespace CalleNix.Domain.Defaults
             // Windows.
             if(!RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || !File.Exists(AgentSettingsJsonPath)) return DefaultSettings.DefaultWinWorkfolder;
 
-            // Read and parse errors are not caught here, so they surface when ServiceDefaults is
-            // first touched.
+            // Read and parse errors fall back to the default, so ServiceDefaults stays usable.
+            try
+            {
             string fileContents = File.ReadAllText(AgentSettingsJsonPath);
             JsonNode? rawObject = JsonNode.Parse(fileContents);
             // Parse returns null when the file holds the JSON literal null.
@@ -136,6 +137,11 @@ namespace CalleNix.Domain.Defaults
             // A missing key and a JSON null value both fall back to the default. A string value is
             // returned without quotes.
             return workfolder != null ? workfolder.ToString() : DefaultSettings.DefaultWinWorkfolder;
+            }
+            catch (Exception)
+            {
+                return DefaultSettings.DefaultWinWorkfolder;
+            }
         }
     }
 }
