@@ -61,8 +61,8 @@ public class CupsJobPostProcess(
 
     private void HandleFailedJob(PrintJob printJob, CancellationToken cToken)
     {
-        jobCancel.CancelJobProcess(printJob.JobId,0, cToken, printJob.Policies.CancellationId != 0, false);
-        jobCancel.CancelJobProcess(printJob.ConvertedCupsJobId, 0, cToken, false, true);
+        jobCancel.CancelJobProcess(printJob.JobId,0, cToken, printJob.Policies.CancellationId != 0, false).GetAwaiter().GetResult();
+        jobCancel.CancelJobProcess(printJob.ConvertedCupsJobId, 0, cToken, false, true).GetAwaiter().GetResult();
         jobDeleter.DeleteJob(printJob.JobId);
         if (!string.IsNullOrWhiteSpace(printJob.ConvertedCupsJobId))
         {

@@ -65,8 +65,8 @@ public class CupsJobPostProcess : ICupsJobPostProcess
 
     private void HandleFailedJob(PrintJob printJob, CancellationToken cToken)
     {
-        jobCancel.CancelJobProcess(printJob.JobId, 0, cToken, printJob.Policies.CancellationId != 0);
-        jobCancel.CancelJobProcess(printJob.ConvertedCupsJobId, 0, cToken, false);
+        jobCancel.CancelJobProcess(printJob.JobId, 0, cToken, printJob.Policies.CancellationId != 0).GetAwaiter().GetResult();
+        jobCancel.CancelJobProcess(printJob.ConvertedCupsJobId, 0, cToken, false).GetAwaiter().GetResult();
 
         jobDeleter.DeleteJob(printJob.JobId);
 
