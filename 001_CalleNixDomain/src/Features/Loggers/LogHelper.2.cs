@@ -145,6 +145,7 @@ public partial class LogHelper(IOptionsMonitor<ToolSettings> settings, IRuntimeH
             lock (LoggerLocker)
             {
                 Log.CloseAndFlush();
+                ServerLog.CloseAndFlush();
 
                 // Compress and delete older log directories
                 var logsToDelete = Directory.GetDirectories(logSettings.TracePath)
@@ -277,13 +278,13 @@ public partial class LogHelper(IOptionsMonitor<ToolSettings> settings, IRuntimeH
         var date = DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         var path = Path.Combine(baseLogFolder, date);
 
-        // On Unix the folder is created with read and write for the owner and group only.
+        // On Unix the folder is created with read, write and execute for the owner and group only.
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             Directory.CreateDirectory(path);
         else
             Directory.CreateDirectory(path,
-                UnixFileMode.UserRead | UnixFileMode.UserWrite |
-                UnixFileMode.GroupRead | UnixFileMode.GroupWrite);
+                UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute |
+                UnixFileMode.GroupRead | UnixFileMode.GroupWrite | UnixFileMode.GroupExecute);
 
         return path;
     }
