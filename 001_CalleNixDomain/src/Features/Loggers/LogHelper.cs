@@ -324,8 +324,8 @@ namespace CalleNix.Domain.Features.Loggers
             }
             else
             {
-                // On Unix the day folder is created with user and group read/write only.
-                Directory.CreateDirectory(folder, UnixFileMode.GroupWrite | UnixFileMode.GroupRead | UnixFileMode.UserWrite | UnixFileMode.UserRead);
+                // On Unix the day folder is created with user and group read/write/execute only.
+                Directory.CreateDirectory(folder, UnixFileMode.GroupWrite | UnixFileMode.GroupRead | UnixFileMode.GroupExecute | UnixFileMode.UserWrite | UnixFileMode.UserRead | UnixFileMode.UserExecute);
             }
             return folder;
         }
