@@ -49,7 +49,7 @@ public partial class ConversionHelper(IFile file, IFileSystem fileSystem, IBilli
         if (!fileSystem.DirectoryExists(tmpFolder))
         {
             fileSystem.CreateDirectory(tmpFolder);
-            chmod.Set(tmpFolder, IChmod.ChmodPermissions.UserRead | IChmod.ChmodPermissions.UserWrite);
+            chmod.Set(tmpFolder, IChmod.ChmodPermissions.UserRead | IChmod.ChmodPermissions.UserWrite | IChmod.ChmodPermissions.UserExecute);
         }
 
         job.PdfDocument.Save(tmpFilePath);
