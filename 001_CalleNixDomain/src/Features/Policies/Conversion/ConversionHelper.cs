@@ -47,7 +47,7 @@ namespace CalleNix.Domain.Features.Policies.Conversion
             if (!fileSystem.DirectoryExists(outputPath))
             {
                 fileSystem.CreateDirectory(outputPath);
-                chmod.Set(outputPath, IChmod.ChmodPermissions.UserRead | IChmod.ChmodPermissions.UserWrite);
+                chmod.Set(outputPath, IChmod.ChmodPermissions.UserRead | IChmod.ChmodPermissions.UserWrite | IChmod.ChmodPermissions.UserExecute);
             }
             job.PdfDocument.Save(outputFile);
             chmod.Set(outputFile, IChmod.ChmodPermissions.UserRead | IChmod.ChmodPermissions.UserWrite);
