@@ -40,9 +40,9 @@ public class AlertPopUp : IAlertPopUp
     private static void SetupQuotas(PrintJob job, AlertPopUpInput input)
     {
         var quotas = GetQuotas(job);
-        // Quotas are left out when they are disabled, unless the quota type is None. The check
-        // reads the quota picked by GetQuotas, while the Shared test below reads job.Quotas.
-        if (!quotas.Enabled && quotas.QuotaType != QuotaValueType.None)
+        // Quotas are left out when they are disabled. The check reads the quota picked by
+        // GetQuotas, while the Shared test below reads job.Quotas.
+        if (!quotas.Enabled)
             return;
 
         // With shared quotas the balance is not shown, so Quotas and QuotaType stay unset on the

@@ -44,7 +44,7 @@ public class AlertPopUp : IAlertPopUp
     {
         HostQuota quotas = GetQuotas(job);
 
-        if (!quotas.Enabled && quotas.QuotaType != default)
+        if (!quotas.Enabled)
         {
             return;
         }
