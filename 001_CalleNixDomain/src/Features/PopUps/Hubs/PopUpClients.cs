@@ -80,7 +80,7 @@ public class PopUpClients : IPopUpClients
 
         lock (users)
         {
-            if (users.ContainsKey(id))
+            if (users.TryGetValue(id, out var existing) && existing.ConnectionId == connectionId)
                 return;
 
             users[id] = user;
