@@ -26,7 +26,7 @@ public class PublicPopUpsClients : IPublicPopUpsClients
 
         lock (virtualQueuesUsers)
         {
-            if (virtualQueuesUsers.ContainsKey(userStationId))
+            if (virtualQueuesUsers.TryGetValue(userStationId, out var existingUser) && existingUser.ConnectionId == connectionId)
                 return;
 
             virtualQueuesUsers[userStationId] = user;
