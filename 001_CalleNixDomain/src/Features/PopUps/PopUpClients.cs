@@ -43,14 +43,14 @@ namespace CalleNix.Domain.Features.PopUps
 
             Log.Debug("Registering PopUpClient: {0}", JsonSerializer.Serialize(user));
 
-            bool isLocalAddress = address == Environment.MachineName;
+            bool isLocalAddress = string.Equals(machineName, Environment.MachineName, StringComparison.OrdinalIgnoreCase);
 
             lock (users)
             {
-                if (users.ContainsKey(id))
+                if (users.TryGetValue(id, out PopUpUser? existing))
                 {
-                    Log.Warning("User already registered");
-                    return;
+                    Log.Warning("User already registered, replacing previous connection");
+                    UnregisterClient(existing.ConnectionId);
                 }
                 users[id] = user;
             }
