@@ -83,6 +83,10 @@ public class WinJobsMonitorManager: IWinJobsMonitorManager
                     // A failure on one printer is logged and skipped, so the remaining printers
                     // still get monitors.
                     Log.Error("Error monitoring printer {0}: {1}", printerToAdd.Value.PrinterName, ex.Message);
+                    if (monitoredPrinters.Remove(printerToAdd.Key, out IWinJobsMonitor failedMonitor))
+                    {
+                        failedMonitor?.Dispose();
+                    }
                 }
             }
         }
