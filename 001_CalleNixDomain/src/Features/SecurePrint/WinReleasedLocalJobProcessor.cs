@@ -49,6 +49,10 @@ namespace CalleNix.Domain.Features.SecurePrint
                     winJobNotificationProcessor.ProcessNewJob(printJob, cToken)
                         .Wait();
                 }
+                catch (Exception)
+                {
+                    // Nothing above this thread can observe the exception, so it is not rethrown.
+                }
                 finally
                 {
                     if (networkPort != null)
