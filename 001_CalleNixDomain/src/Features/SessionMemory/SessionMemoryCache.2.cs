@@ -7,7 +7,7 @@ namespace CalleNix.Domain.Features.SessionMemory;
 
 /// <summary>
 /// Keeps per-session memory state for print jobs, keyed by a salted hash of the user's station or
-/// of user and host.
+/// by the salted user and host.
 /// </summary>
 public class SessionMemoryCache : ISessionMemoryCache
 {
@@ -98,6 +98,6 @@ public class SessionMemoryCache : ISessionMemoryCache
             return HashCode.Combine(job.UserStationId) + Salt;
         }
 
-        return HashCode.Combine(job.UserName.ToLower(), job.OriginatingHost.ToLower()) + Salt;
+        return $"{job.UserName.ToLower().Length}:{job.UserName.ToLower()}{job.OriginatingHost.ToLower()}" + Salt;
     }
 }

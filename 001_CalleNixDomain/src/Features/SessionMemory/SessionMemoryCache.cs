@@ -77,9 +77,9 @@ namespace CalleNix.Domain.Features.SessionMemory
         }
 
         /// <summary>
-        /// HashCode.Combine is seeded per process, so these keys do not survive a restart.
+        /// The salt is new for each instance, so these keys do not survive a restart.
         /// </summary>
         private string GenerateSessionId(PrintJob job) =>
-                HashCode.Combine(job.UserName.ToLower(), job.OriginatingHost.ToLower()) + this.Salt;
+                $"{job.UserName.ToLower().Length}:{job.UserName.ToLower()}{job.OriginatingHost.ToLower()}" + this.Salt;
     }
 }
