@@ -31,21 +31,20 @@ namespace CalleNix.Domain.Legacy.PopUps.ClientSide
 
             Log.Debug("Received a legacy popup request");
 
-            // Get the client based on userName, falling back to the first local user.
+            // Get the client based on userName, falling back to the first local user when no name is given.
             var clients = this.clients.GetLocalUsers();
 
-            // The user name is matched ignoring case; with no match the first local user gets the
-            // prompt, so it may reach another session.
+            // The user name is matched ignoring case; a named user with no match gets no prompt.
             PopUpUser clientPopup = clients.FirstOrDefault(
                                 u => u.UserName.Equals(liteCommunicationRequest.UserName, System.StringComparison.InvariantCultureIgnoreCase))
-                    ?? clients.FirstOrDefault();
+                    ?? (string.IsNullOrWhiteSpace(liteCommunicationRequest.UserName) ? clients.FirstOrDefault() : null);
 
             if (clientPopup == null)
             {
                 Log.Error("PopUp user not found for UserName: {UserName}, MachineName: {MachineName}",
                     liteCommunicationRequest.UserName, liteCommunicationRequest.MachineName);
 
-                // With no local user at all, the request is treated as canceled so the job is
+                // With no matching local user, the request is treated as canceled so the job is
                 // aborted.
                 throw new UserCanceledException("PopUp user not found");
             }
