@@ -51,7 +51,7 @@ public class AgentSettings
     /// <summary>
     ///     Time in ms to popup expiration
     /// </summary>
-    public int PopUpExpiration { get; } = DefaultSettings.PopUpExpiration;
+    public int PopUpExpiration { get; set; } = DefaultSettings.PopUpExpiration;
 
     /// <summary>
     ///     Enable proxy with custom settings
