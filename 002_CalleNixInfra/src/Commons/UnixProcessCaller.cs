@@ -10,8 +10,8 @@ namespace CalleNix.Infra.Commons
     public class UnixProcessCaller : IUnixProcessCaller
     {
         /// <summary>
-        /// Runs the program directly without a shell, so args get no shell expansion. Stdout is
-        /// read to its end before stderr is read. Only stdout is returned. A non-zero exit code
+        /// Runs the program directly without a shell, so args get no shell expansion. Stdout and
+        /// stderr are read concurrently. Only stdout is returned. A non-zero exit code
         /// throws InfraException carrying both outputs. On Windows it throws NotSupportedException.
         /// </summary>
         public string CallProcess(string process, string args)
@@ -37,14 +37,17 @@ namespace CalleNix.Infra.Commons
 
             // Read output from the process
             StringBuilder outputBuilder = new();
-            while (!p.StandardOutput.EndOfStream)
+            Task outputReader = Task.Run(() =>
             {
-                string? line = p.StandardOutput.ReadLine();
-                if (line != null)
+                while (!p.StandardOutput.EndOfStream)
                 {
-                    outputBuilder.AppendLine(line);
+                    string? line = p.StandardOutput.ReadLine();
+                    if (line != null)
+                    {
+                        outputBuilder.AppendLine(line);
+                    }
                 }
-            }
+            });
 
             // Read and log errors from the process
             StringBuilder err = new();
@@ -56,6 +59,8 @@ namespace CalleNix.Infra.Commons
                     err.AppendLine(line);
                 }
             }
+
+            outputReader.GetAwaiter().GetResult();
 
             // Wait for the process to exit
             p.WaitForExit();
