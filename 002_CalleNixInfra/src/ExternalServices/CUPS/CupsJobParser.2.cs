@@ -181,10 +181,10 @@ public class CupsJobParser(IFileSystem fileSystem) : ICupsJobParser
             result.IsGrayscale = !cupsSettings.IsColorByDefault;
         }
 
-        // This also overrides any generic duplex option found earlier.
+        // A generic duplex option found earlier is kept.
         if (!duplexFound)
         {
-            result.IsDuplex = cupsSettings.IsDuplexByDefault;
+            result.IsDuplex ??= cupsSettings.IsDuplexByDefault;
         }
     }
 

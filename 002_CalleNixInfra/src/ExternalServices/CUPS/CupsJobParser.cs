@@ -152,7 +152,7 @@ public class CupsJobParser : ICupsJobParser
 
         if (!hasDuplex)
         {
-            result.IsDuplex = cupsSettings.IsDuplexByDefault;
+            result.IsDuplex ??= cupsSettings.IsDuplexByDefault;
         }
     }
 
