@@ -55,6 +55,7 @@ public partial class CupsJobRedirector : IJobRedirector
         catch (Exception e)
         {
             JobContext.Logger.Error(e, "Error redirecting job");
+            throw;
         }
         finally
         {
