@@ -57,6 +57,7 @@ public partial class CupsJobRedirector : IJobRedirector
         catch (Exception ex)
         {
             JobContext.Logger.Error("Error while converting job: {0}", ex.Message);
+            throw;
         }
         finally
         {
