@@ -43,10 +43,12 @@ public class CupsPrinterLister : IPrinterLister
     {
         Log.Debug("Enumerating the local printers");
         await cupsBackendInstaller.Install(cToken);
+        var acquired = false;
         try
         {
             var _ = await controlSettingsManager.GetControlSettings(cToken); //Only to wait for the "loading" bool
             await semaphore.WaitAsync(cToken); //CUPS PPD file is a global file, we need to make sure only one PPD is processed per time
+            acquired = true;
             await Parallel.ForEachAsync(cupsPrintersParser.Parse(), async (printer, tkn) =>
             {
                 if (TryLoadPrinter(printer, out var enumeratedPrinter))
@@ -66,7 +68,10 @@ public class CupsPrinterLister : IPrinterLister
         finally
         {
             Log.Debug("Finished enumerating the local printers");
-            semaphore.Release();
+            if (acquired)
+            {
+                semaphore.Release();
+            }
         }
     }
 
