@@ -37,10 +37,12 @@ public class CupsPrinterLister(ICupsPrintersParser cupsPrintersParser,
         // back to the cache.
         await cupsBackendInstaller.Install(cToken);
 
+        var lockTaken = false;
         try
         {
             var controlSettings = await controlSettingsManager.GetControlSettings(cToken, false);
             await semaphore.WaitAsync(cToken);
+            lockTaken = true;
 
             var currentList = printersCache.GetCurrentList(false);
             var updatedList = new Dictionary<string, PrinterInfo>();
@@ -63,7 +65,10 @@ public class CupsPrinterLister(ICupsPrintersParser cupsPrintersParser,
         finally
         {
             Log.Debug("Finished enumerating the local printers");
-            semaphore.Release();
+            if (lockTaken)
+            {
+                semaphore.Release();
+            }
         }
     }
 
