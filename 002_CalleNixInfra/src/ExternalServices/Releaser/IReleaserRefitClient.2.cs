@@ -4,7 +4,7 @@ using Refit;
 namespace CalleNix.Infra.ExternalServices.Releaser;
 
 [Headers("Accept: application/json")]
-public interface IReleaserRefitClient
+public partial interface IReleaserRefitClient
 {
     [Post("/JalvaTec/torrelioPrint/Releaser/LocalStationReleaser/AddDocument_v2")]
     Task<IApiResponse<LocalSecurePrintOutput>> AddDocuments_v2([Body] IEnumerable<string> parameters, CancellationToken cToken = default);
