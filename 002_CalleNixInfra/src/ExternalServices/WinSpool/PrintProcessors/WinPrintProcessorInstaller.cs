@@ -68,7 +68,7 @@ public class WinPrintProcessorInstaller : IWinPrintProcessorInstaller
             // not the process bitness.
             var platform = Environment.Is64BitOperatingSystem ? "Windows x64" : "Windows x86";
 
-            var directory = new StringBuilder();
+            var directory = new StringBuilder(256);
             // The buffer is requested at 256 characters; a directory path longer than that makes
             // this call fail and the install stop.
             if (!GetPrintProcessorDirectory(null, platform, 1, directory, 256, out _))
