@@ -68,7 +68,9 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
                 winJobsDuplicates.RegisterJob(jobId);
                 // The thread captures only the job id, so the notification buffer can be freed
                 // once this method returns.
-                new Thread(() => ProcessNewJob(jobId, cToken)).Start();
+                new Thread(() => ProcessNewJob(jobId, cToken).ContinueWith(
+                    t => Serilog.Log.Error(t.Exception, "Error processing job {0}", jobId),
+                    TaskContinuationOptions.OnlyOnFaulted)).Start();
             }
         }
 
