@@ -102,6 +102,8 @@ public static partial class WinSpool
 
     public static bool EndDocPrinter(SafeHPRINTER hPrinter) => Fail();
 
+    public static bool AbortPrinter(SafeHPRINTER hPrinter) => Fail();
+
     public static T GetJob<T>(SafeHPRINTER hPrinter, uint JobId) where T : struct => throw NotSupported();
 
     public static bool SetJob<T>(SafeHPRINTER hPrinter, uint JobId, ref T pJob, JOB_CONTROL Command = JOB_CONTROL.JOB_CONTROL_NONE) where T : struct => Fail();

@@ -25,6 +25,7 @@ public class WinJobRedirector : IJobRedirector
     public void RedirectJob(PrintJob job, string printerName)
     {
         SafeHPRINTER? hPrinter = null;
+        var docStarted = false;
 
         try
         {
@@ -65,6 +66,8 @@ public class WinJobRedirector : IJobRedirector
                 return;
             }
 
+            docStarted = true;
+
             // Copies the original host and user onto the new job so it still shows who sent it,
             // not this agent.
             JOB_INFO_1 jobInfo = GetJob<JOB_INFO_1>(hPrinter, cJobID);
@@ -81,7 +84,7 @@ public class WinJobRedirector : IJobRedirector
             }
 
             // The file is read only after the job exists, so a missing spool file throws and
-            // leaves a started document behind.
+            // the started document is aborted.
             var buffer = File.ReadAllBytes(job.GetSPLFileName());
 
             if (!StartPagePrinter(hPrinter))
@@ -116,10 +119,15 @@ public class WinJobRedirector : IJobRedirector
 
             // The job is recorded only after EndDocPrinter succeeds, so a failure at any step
             // leaves no redirect entry.
+            docStarted = false;
             contingencyJobsManager.AddRedirectJob(cJobID.ToString(), job);
         }
         finally
         {
+            if (docStarted)
+            {
+                AbortPrinter(hPrinter!);
+            }
             hPrinter?.Dispose();
         }
     }
