@@ -71,6 +71,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
             {
                 Win32Error er = Kernel32.GetLastError();
                 JobContext.Logger.Error("Error on SetJob: {0}", er.FormatMessage());
+                AbortPrinter(hPrinter);
                 return;
             }
 
@@ -78,12 +79,22 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
 
             // The whole file is read into memory. A missing file throws here, after
             // StartDocPrinter has already created the job.
-            byte[] fileBytes = File.ReadAllBytes(job.GetSPLFileName());
+            byte[] fileBytes;
+            try
+            {
+                fileBytes = File.ReadAllBytes(job.GetSPLFileName());
+            }
+            catch
+            {
+                AbortPrinter(hPrinter);
+                throw;
+            }
 
             if (!StartPagePrinter(hPrinter))
             {
                 Win32Error er = Kernel32.GetLastError();
                 JobContext.Logger.Error("Error on StartPagePrinter: {0}", er.FormatMessage());
+                AbortPrinter(hPrinter);
                 return;
 
             }
@@ -91,6 +102,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
             {
                 Win32Error er = Kernel32.GetLastError();
                 JobContext.Logger.Error("Error on WritePrinter: {0}", er.FormatMessage());
+                AbortPrinter(hPrinter);
                 return;
 
             }
@@ -98,6 +110,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
             {
                 Win32Error er = Kernel32.GetLastError();
                 JobContext.Logger.Error("Error on EndPagePrinter: {0}", er.FormatMessage());
+                AbortPrinter(hPrinter);
                 return;
 
             }
@@ -106,6 +119,7 @@ namespace CalleNix.Infra.ExternalServices.WinSpool
             {
                 Win32Error er = Kernel32.GetLastError();
                 JobContext.Logger.Error("Error on EndDocPrinter: {0}", er.FormatMessage());
+                AbortPrinter(hPrinter);
                 return;
 
             }
