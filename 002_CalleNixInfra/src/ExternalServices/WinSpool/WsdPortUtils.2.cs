@@ -82,6 +82,7 @@ public class WsdPortUtils : IWsdPortUtils
             // The list is destroyed here on every path, including after an exception from the
             // device walk.
             SetupDiDestroyDeviceInfoList(deviceInfo);
+            deviceInfo.SetHandleAsInvalid();
         }
 
         return string.Empty;
