@@ -88,7 +88,7 @@ public class WsdPortUtils : IWsdPortUtils
         }
         finally
         {
-            SetupAPI.SetupDiDestroyDeviceInfoList(deviceInfo);
+            deviceInfo.Dispose();
         }
 
         return string.Empty;
