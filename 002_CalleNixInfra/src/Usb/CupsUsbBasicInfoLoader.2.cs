@@ -33,12 +33,13 @@ public partial class CupsUsbBasicInfoLoader : ICupsUsbBasicInfoLoader
             var uriStr = uri.ToString().ToLower();
             uriStr = uriStr.Replace(ServiceDefaults.TorrelioBackendScheme + "://usb/", "");
 
-            if (uriStr.EndsWith('/'))
+            var uriPath = uriStr.Split('?')[0];
+            if (uriPath.EndsWith('/'))
             {
-                uriStr = uriStr.Remove(uriStr.Length - 1);
+                uriPath = uriPath.Remove(uriPath.Length - 1);
             }
 
-            var uriParts = uriStr.Split('/').ToList();
+            var uriParts = uriPath.Split('/').ToList();
             if (uriParts.Count < 2)
             {
                 return false;

@@ -31,8 +31,9 @@ public partial class CupsUsbBasicInfoLoader : ICupsUsbBasicInfoLoader
             // uri: torrelio://usb/ZEBRA%20ZTC/ZD420-203dpi%20ZPL/
             var path = uri.ToString().ToLower();
             path = path.Replace("torrelio://usb/", ""); // Samsung/ProXpress-C3010-LX/
-            if (path.EndsWith('/')) { path = path.Remove(path.Length - 1); } // Samsung/ProXpress-C3010-LX
-            List<string> splits = [.. path.Split('/')];
+            var pathPart = path.Split('?')[0];
+            if (pathPart.EndsWith('/')) { pathPart = pathPart.Remove(pathPart.Length - 1); } // Samsung/ProXpress-C3010-LX
+            List<string> splits = [.. pathPart.Split('/')];
             if (splits.Count < 2)
             {
                 return false;
