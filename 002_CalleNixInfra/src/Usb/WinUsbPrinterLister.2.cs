@@ -137,7 +137,10 @@ public partial class WinUsbPrinterLister : IUsbPrinterLister
     private string GetUsbPortInfo(ClassDevice dev)
     {
         string path = dev.DevicePath.Replace(@"\", "#", StringComparison.Ordinal);
-        dev.DeviceInstanceRegKey = usbDevicesSubKey + path;
+        string classSubKey = dev.DevicePath.Contains(scanGuid.ToString(), StringComparison.OrdinalIgnoreCase)
+            ? usbDevicesSubKey.Replace(usbGuid.ToString("B"), scanGuid.ToString("B"), StringComparison.OrdinalIgnoreCase)
+            : usbDevicesSubKey;
+        dev.DeviceInstanceRegKey = classSubKey + path;
         dev.DeviceRegKey = dev.DeviceInstanceRegKey + @"\#\Device Parameters";
 
         var registryValue = registryHelper.GetValue(dev.DeviceRegKey, "Port Number", null);
