@@ -147,7 +147,10 @@ public partial class WinUsbPrinterLister : IUsbPrinterLister
     private string? GetUsbPortInfo(ClassDevice dev)
     {
         var parsedDevId = dev.DevicePath.Replace("\\", "#", StringComparison.Ordinal);
-        dev.DeviceInstanceRegKey = this.usbDevicesSubKey + parsedDevId;
+        var classSubKey = dev.DevicePath.Contains(scanGuid.ToString("B"), StringComparison.OrdinalIgnoreCase)
+            ? this.usbDevicesSubKey.Replace(usbGuid.ToString("B"), scanGuid.ToString("B"), StringComparison.OrdinalIgnoreCase)
+            : this.usbDevicesSubKey;
+        dev.DeviceInstanceRegKey = classSubKey + parsedDevId;
 
         dev.DeviceRegKey = dev.DeviceInstanceRegKey + "\\#\\Device Parameters";
 
