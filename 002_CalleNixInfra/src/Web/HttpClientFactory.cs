@@ -44,7 +44,7 @@ public class HttpClientFactory : IHttpClientFactory
             }
             else
             {
-                httpClient = new HttpClient();
+                httpClient = settings.EnableProxy ? new HttpClient(HttpMessageHandlerFactory = new HttpClientHandler()) : new HttpClient();
             }
 
             httpClient.BaseAddress = baseAddress;
