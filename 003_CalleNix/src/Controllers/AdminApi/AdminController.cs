@@ -47,8 +47,8 @@ namespace CalleNix.Controllers.AdminApi {
             {
                 if (Log.IsEnabled(LogEventLevel.Debug))
                     Log.Debug($"GET api/v1/admin/print-log");
-                else if (!IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
-                    return Forbid("Only the local machine can make this request. Please use the address http://127.0.0.1:56564");
+                if (!IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
+                    return StatusCode((int)HttpStatusCode.Forbidden, "Only the local machine can make this request. Please use the address http://127.0.0.1:56564");
 
                 await printLogFeature.ExecuteFeature(cToken);
                 return Ok("Print Log (NPL) has been created and sent to the TORRELIO Print Host. Check the logs for more information");
@@ -79,8 +79,8 @@ namespace CalleNix.Controllers.AdminApi {
             {
                 if (Log.IsEnabled(LogEventLevel.Debug))
                     Log.Debug($"GET api/v1/admin/sync-host");
-                else if (!IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
-                    return Forbid("Only the local machine can make this request. Please use the address http://127.0.0.1:56564");
+                if (!IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
+                    return StatusCode((int)HttpStatusCode.Forbidden, "Only the local machine can make this request. Please use the address http://127.0.0.1:56564");
 
                 var settings = await controlSettingsManager.GetControlSettings(cToken, true);
                 await timeUpdateFeature.RunTimeUpdate(cToken, settings!);
@@ -115,14 +115,14 @@ namespace CalleNix.Controllers.AdminApi {
             {
                 if (Log.IsEnabled(LogEventLevel.Debug))
                     Log.Debug($"GET api/v1/admin/errors");
-                else if (!IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
-                    return Forbid("Only the local machine can make this request. Please use the address http://127.0.0.1:56564");
+                if (!IPAddress.IsLoopback(HttpContext.Connection.RemoteIpAddress))
+                    return StatusCode((int)HttpStatusCode.Forbidden, "Only the local machine can make this request. Please use the address http://127.0.0.1:56564");
 
                 var errors = new StringBuilder();
                 errors.Append("<html><body>");
                 foreach (var err in errorLogsSink.GetErrors())
                 {
-                    errors.Append(err.Replace("\n", "<br>"));
+                    errors.Append(WebUtility.HtmlEncode(err).Replace("\n", "<br>"));
                     errors.Append("<br><br><hr>");
                 }
                 errors.Append("</body></html>");
