@@ -36,11 +36,18 @@ namespace CalleNix.Controllers.CupsMonitorApi
             //Run the execution on a new thread as fast as possible to avoid a CUPS timeout
             new Thread(() =>
                 {
-                    // First, we need to ensure the TORRELIO Print CUPS backends are ready to use
-                    this.cupsBackendInstaller.Install(cToken).Wait(CancellationToken.None);
+                    try
+                    {
+                        // First, we need to ensure the TORRELIO Print CUPS backends are ready to use
+                        this.cupsBackendInstaller.Install(this.applicationLifetime.ApplicationStopping).Wait(CancellationToken.None);
 
-                    // After, we install the printer monitoring system
-                    this.printerMonitoringFeature.ExecuteFeature(false, this.applicationLifetime.ApplicationStopping).Wait(CancellationToken.None);
+                        // After, we install the printer monitoring system
+                        this.printerMonitoringFeature.ExecuteFeature(false, this.applicationLifetime.ApplicationStopping).Wait(CancellationToken.None);
+                    }
+                    catch (Exception ex)
+                    {
+                        JobContext.Logger.Debug("POST /api/v1/CupsChange background execution failed: " + ex);
+                    }
                 }
             ).Start();
 

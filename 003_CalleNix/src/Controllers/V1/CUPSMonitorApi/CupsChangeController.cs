@@ -46,7 +46,7 @@ public class CupsChangeController : ControllerBase
         {
             try
             {
-                cupsBackendInstaller.Install(cToken /* Irrelevant cToken for this app */).Wait();
+                cupsBackendInstaller.Install(applicationLifetime.ApplicationStopping).Wait();
                 printerMonitoringFeature.Sync(applicationLifetime.ApplicationStopping).Wait();
             }
             catch (Exception e)
