@@ -23,7 +23,7 @@ namespace CalleNix.Controllers.RemoteServerApi
         {
             var remoteServer = new RemoteServer
             {
-                Address = new Uri($"https://{HttpContext.Connection.LocalIpAddress}:56571"),
+                Address = new UriBuilder("https", HttpContext.Connection.LocalIpAddress?.ToString(), 56571).Uri,
                 PlatformName = this.osInformation.GetOsPlatform().ToString()
             };
 
