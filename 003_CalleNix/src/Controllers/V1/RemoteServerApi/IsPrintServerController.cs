@@ -1,3 +1,4 @@
+using System.Net.Sockets;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.RateLimiting;
@@ -31,9 +32,11 @@ namespace CalleNix.Controllers.V1.RemoteServerApi
         [AllowAnonymous]
         public Task<IActionResult> Get()
         {
+            var localAddress = HttpContext.Connection.LocalIpAddress;
+            var host = localAddress?.AddressFamily == AddressFamily.InterNetworkV6 ? $"[{localAddress}]" : $"{localAddress}";
             var result = new RemoteServer
             {
-                Address = new Uri($"https://{HttpContext.Connection.LocalIpAddress}:{ServiceDefaults.CalleNixPortHttps}"),
+                Address = new Uri($"https://{host}:{ServiceDefaults.CalleNixPortHttps}"),
                 PlatformName = this.osInformation.GetOsPlatform().ToString()
             };
             return Task.FromResult<IActionResult>(this.Ok(result));
