@@ -44,10 +44,12 @@ public static class LogMiddleware
                     // A thrown request is still logged and copied through before the exception
                     // continues up to the error handler.
                     await LogResponse(context, context.Response, originalResponseBody, newResponseBody);
+                    context.Response.Body = originalResponseBody;
                     throw;
                 }
 
                 await LogResponse(context, context.Response, originalResponseBody, newResponseBody);
+                context.Response.Body = originalResponseBody;
             }
             else
             {
