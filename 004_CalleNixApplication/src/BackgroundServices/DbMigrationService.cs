@@ -53,13 +53,13 @@ namespace CalleNix.Application.BackgroundServices
                 if (hasPendingMigrations)
                 {
                     // Blocks on the migration; cancellation stops the wait but is caught below
-                    // with every other failure and logged only at debug level.
+                    // with every other failure and logged as an error.
                     dbContext.Database.MigrateAsync(cToken).Wait(cToken);
                 }
             }
             catch (Exception e)
             {
-                Log.Debug(e, "Error migrating LocalSettings database");
+                Log.Error(e, "Error migrating LocalSettings database");
             }
         }
         
@@ -79,7 +79,7 @@ namespace CalleNix.Application.BackgroundServices
             }
             catch (Exception e)
             {
-                Log.Debug(e, "Error migrating PublicServer database");
+                Log.Error(e, "Error migrating PublicServer database");
             }
         }
     }
