@@ -23,8 +23,15 @@ namespace CalleNix.Application.BackgroundServices
         {
             while (!cToken.IsCancellationRequested)
             {
-                // There is no try/catch here, so an exception ends this loop.
-                await virtualQueuesSilentInstall.LoadFromSilentInstallFile(cToken);
+                // An exception while loading is logged and the loop keeps polling.
+                try
+                {
+                    await virtualQueuesSilentInstall.LoadFromSilentInstallFile(cToken);
+                }
+                catch (Exception ex) when (!cToken.IsCancellationRequested)
+                {
+                    Log.Error(ex, "Silent install file could not be loaded");
+                }
                 await Task.Delay(TimeSpan.FromMinutes(1), cToken);
             }
             Log.Debug("SilentInstallService stopped");
