@@ -59,11 +59,22 @@ namespace CalleNix.Application.BackgroundServices
 
         protected override async Task ExecuteInternalAsync(CancellationToken cToken)
         {
+            Domain.Models.Settings.Host.ControlSettings lastSettings = null;
             while (!cToken.IsCancellationRequested)
             {
                 // Settings are fetched on each pass, so the interval follows the current control
                 // settings.
-                var cSettings = controlSettingsManager.GetControlSettings(cToken, true).Result;
+                Domain.Models.Settings.Host.ControlSettings cSettings;
+                try
+                {
+                    cSettings = await controlSettingsManager.GetControlSettings(cToken, true);
+                    lastSettings = cSettings;
+                }
+                catch (Exception e) when (lastSettings != null && !cToken.IsCancellationRequested)
+                {
+                    Log.Error(e, "Error getting control settings, using the last known settings");
+                    cSettings = lastSettings;
+                }
                 // Fire-and-forget: the delay starts right away, and a run that outlasts the
                 // interval causes the next tick to be skipped by the semaphore.
                 Task.Run(() => RunTimeUpdate(cToken, cSettings));
