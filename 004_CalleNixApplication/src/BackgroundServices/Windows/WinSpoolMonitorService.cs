@@ -89,9 +89,16 @@ public class WinSpoolMonitorService(IWinJobNotificationProcessor winJobNotificat
     {
         while(!cToken.IsCancellationRequested)
         {
-            await winPrintProcessorInstaller.InstallOnAllPrinters(cToken);
+            try
+            {
+                await winPrintProcessorInstaller.InstallOnAllPrinters(cToken);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e, "Error configuring printers");
+            }
 
-            await Task.Delay(TimeSpan.FromSeconds(30));
+            await Task.Delay(TimeSpan.FromSeconds(30), cToken);
         }
     }
 
