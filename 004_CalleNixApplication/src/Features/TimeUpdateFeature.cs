@@ -78,7 +78,11 @@ namespace CalleNix.Application.Features
         /// </summary>
         public async Task RunTimeUpdate(CancellationToken cToken, ControlSettings cSettings)
         {
-            await semaphore.WaitAsync(0, cToken);
+            if (!await semaphore.WaitAsync(0, cToken))
+            {
+                Log.Debug("A TimeUpdate is already running; this run is skipped");
+                return;
+            }
 
             try
             {
