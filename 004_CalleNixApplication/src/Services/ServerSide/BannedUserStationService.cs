@@ -46,9 +46,6 @@ public class BannedUserStationService : IBannedUserStationService
                 cToken
             );
 
-            // The ban is always cleared here, whatever tokens remain.
-            await SetBanStatus(userStationId, false, cToken);
-
             // Looked up before the token query so the connected client, if any, can be told once
             // the database work is done.
             var client = popUpClients.GetUserByUserStationId(userStationId);
