@@ -37,8 +37,8 @@ public class PublicServerTests
         Assert.Equal("testq", await Scalar("""SELECT "RealQueueName" FROM "VirtualQueues" WHERE "Id" = @id""", queue));
         Assert.Contains(await admin.GetFromJsonAsync<JsonArray>("virtual-queues"), q => q!["id"]!.GetValue<Guid>() == queue);
         var moved = await admin.PatchAsJsonAsync("virtual-queues", new { VirtualQueueId = queue, RealQueueName = "otherq" });
-        Assert.Equal(HttpStatusCode.OK, moved.StatusCode);
-        Assert.Equal("otherq", await Scalar("""SELECT "RealQueueName" FROM "VirtualQueues" WHERE "Id" = @id""", queue));
+        Assert.Equal(ErrorCodes.RealPrintQueueNotFound, await AdminApiTests.ErrorOf(moved));
+        Assert.Equal("testq", await Scalar("""SELECT "RealQueueName" FROM "VirtualQueues" WHERE "Id" = @id""", queue));
 
         // The token names the public address the stations register at, and is given again while valid.
         var token = await QueueToken(admin, queue);

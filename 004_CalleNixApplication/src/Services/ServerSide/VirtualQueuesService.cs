@@ -107,9 +107,17 @@ public class VirtualQueuesService : IVirtualQueuesService
     {
         try
         {
-            // The validation result is discarded here, so an unreachable real queue does not stop
-            // the update.
-            printQueueValidator.ValidatePrintQueue(input.RealQueueName);
+            // A non-empty real queue name must be reachable; an empty name is allowed and orphans
+            // the virtual queue.
+            if (!string.IsNullOrWhiteSpace(input.RealQueueName))
+            {
+                var res = printQueueValidator.ValidatePrintQueue(input.RealQueueName);
+                if (res.IsFailed)
+                {
+                    ServerLog.Debug("Unable to access the real print queue: {0}", res.GetError().ToString());
+                    return FluentResults.Result.Fail(res.Errors);
+                }
+            }
             // A missing id throws VirtualQueueNotFoundException, which the catch below does not
             // handle.
             var virtualQueue = await GetById(input.VirtualQueueId, cToken);
