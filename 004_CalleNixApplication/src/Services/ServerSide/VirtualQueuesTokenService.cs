@@ -77,7 +77,7 @@ public class VirtualQueuesTokenService : IVirtualQueuesTokenService
 
         // Reached when no valid token exists; with no tokens at all, createNewIfDeleted alone
         // decides whether one is issued.
-        if (!createNewIfDeleted)
+        if (!createNewIfDeleted && tokens.Count == 0)
         {
             return string.Empty;
         }
