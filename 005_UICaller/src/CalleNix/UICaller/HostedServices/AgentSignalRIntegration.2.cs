@@ -73,6 +73,7 @@ namespace CalleNix.UICaller.HostedServices
 
     private void SetUpLogs(UiCallerSettings newSettings)
     {
+      Log.CloseAndFlush();
       Log.Logger = new LoggerConfiguration()
        .MinimumLevel.Is(newSettings.LogLevel)
         .WriteTo.Console(
