@@ -12,6 +12,25 @@ namespace CalleNix.Tests.Service;
 public class PopUpRoundTripTests(RunningService service)
 {
     [Fact]
+    public void ClientThatReconnectsBeforeItsOldConnectionDropsKeepsGettingPopUps()
+    {
+        var clients = service.Host.Services.GetRequiredService<CalleNix.Domain.Features.PopUps.Hubs.IPopUpClients>();
+        clients.RegisterClient("carol", "LOCAL", "station9", "station9", "old");
+        clients.RegisterClient("carol", "LOCAL", "station9", "station9", "new");
+        clients.UnregisterClient("old");
+        Assert.Equal("new", clients.GetUser("carol", "station9")?.ConnectionId);
+        clients.UnregisterClient("new");
+
+        var stations = service.Host.Services.GetRequiredService<IPublicPopUpsClients>();
+        var station = Guid.NewGuid();
+        stations.RegisterVirtualQueuesClient("carol", "LOCAL", "station9", station.ToString(), "old");
+        stations.RegisterVirtualQueuesClient("carol", "LOCAL", "station9", station.ToString(), "new");
+        stations.UnregisterClient("old");
+        Assert.Equal("new", stations.GetUserByUserStationId(station)?.ConnectionId);
+        stations.UnregisterClient("new");
+    }
+
+    [Fact]
     public async Task PopUpSentThroughPopUpUserReturnsTheAnswerGivenAtTheDialog()
     {
         // What the person at the dialog answers, read by the CalleNixPopup stand-in.
@@ -82,6 +101,13 @@ public class PopUpRoundTripTests(RunningService service)
             Assert.Equal("1", answer["UserAction"]!.GetValue<string>());
             Assert.Equal("alice", answer["userName"]!.GetValue<string>());
             Assert.Equal("alice-pw", answer["password"]!.GetValue<string>());
+
+            // A request for a user with no session here reaches no other user's dialog: it is refused.
+            request = request.Replace($"\"UserName\":\"{Environment.UserName}\"", "\"UserName\":\"nobody\"");
+            body = Convert.ToBase64String(keyring.Encrypt(System.Text.Json.JsonSerializer.Serialize(new[] { request })));
+            response = await http.PostAsync($"https://127.0.0.1:{CalleNix.Domain.Defaults.ServiceDefaults.CalleNixPortHttps}/JalvaTec/torrelioPrint/Agent/LiteCommunication",
+                new StringContent(body));
+            Assert.Equal("0", System.Text.Json.Nodes.JsonNode.Parse(await response.Content.ReadAsStringAsync())!["UserAction"]!.GetValue<string>());
         }
         finally
         {

@@ -81,6 +81,8 @@ public class PublicServerTests
     public async Task BannedStationIsRefusedUntilUnbannedAndDeletedStationHasNoAccess()
     {
         var (queue, _, stationId, station) = await RegisteredStation();
+        var second = await CreateVirtualQueue(admin, name + "b");
+        await Client(await QueueToken(admin, second)).PostAsJsonAsync("register", new { StrongName = stationId, HostName = "station" });
         var stations = await admin.GetFromJsonAsync<JsonArray>($"admin/user-stations?virtualQueueId={queue}");
         Assert.False(stations!.Single(s => s!["id"]!.GetValue<Guid>() == stationId)!["banned"]!.GetValue<bool>());
         var pdf = await File.ReadAllBytesAsync(CupsPrintJobTests.MakePdf());
@@ -92,6 +94,10 @@ public class PublicServerTests
         // Its pop-up client can't connect to the public pop-ups hub either.
         var hub = await station.PostAsync($"{PublicAddress}PublicPopUps/negotiate?negotiateVersion=1", null);
         Assert.Equal(ErrorCodes.StationIsBanned, await AdminApiTests.ErrorOf(hub));
+        // Taking one of its two queues from the banned station leaves it banned.
+        await Send(admin, HttpMethod.Delete, "admin/user-stations/virtual-queue", new { UserStationId = stationId, VirtualQueueId = second });
+        Assert.Equal(ErrorCodes.StationIsBanned, await AdminApiTests.ErrorOf(await Print(station, pdf)));
+        await Send(admin, HttpMethod.Delete, "virtual-queues", new { VirtualQueueId = second });
 
         Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync("admin/user-stations/ban", new { UserStationId = stationId, Ban = false })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await Print(station, pdf)).StatusCode);
