@@ -33,11 +33,11 @@ public partial class CupsJobRedirector : IJobRedirector
         {
             var fileName = CreateTempPdf(job);
             var options = string.IsNullOrWhiteSpace(job.ConvertedJobOptions) ? job.AdditionalOptions : job.ConvertedJobOptions;
-            options = ArgsRegex1().Replace(options, "");
-            options = ArgsRegex2().Replace(options, "");
-            options = ArgsRegex3().Replace(options, "");
-            options = ArgsRegex4().Replace(options, "");
-            options = ArgsRegex5().Replace(options, "");
+            options = JobUuidRegex().Replace(options, "");
+            options = DateTimeAtCreationRegex().Replace(options, "");
+            options = DateTimeAtProcessingRegex().Replace(options, "");
+            options = TimeAtCreationRegex().Replace(options, "");
+            options = TimeAtProcessingRegex().Replace(options, "");
             options = options.Replace("\"", "'");
             var args = $"-d {redirectPrinter} -o\"{options}\" {fileName}";
             var resultString = this.unixProcessCaller.CallProcess(ServiceDefaults.Lp, args);
@@ -70,11 +70,11 @@ public partial class CupsJobRedirector : IJobRedirector
         {
             var fileName = CreateTempPdf(job);
             var options = string.IsNullOrWhiteSpace(job.ConvertedJobOptions) ? job.AdditionalOptions : job.ConvertedJobOptions;
-            options = ArgsRegex1().Replace(options, "");
-            options = ArgsRegex2().Replace(options, "");
-            options = ArgsRegex3().Replace(options, "");
-            options = ArgsRegex4().Replace(options, "");
-            options = ArgsRegex5().Replace(options, "");
+            options = JobUuidRegex().Replace(options, "");
+            options = DateTimeAtCreationRegex().Replace(options, "");
+            options = DateTimeAtProcessingRegex().Replace(options, "");
+            options = TimeAtCreationRegex().Replace(options, "");
+            options = TimeAtProcessingRegex().Replace(options, "");
             options = options.Replace("\"", "'");
             var args = $"-d {printerAddress} -o\"{options}\" {fileName}";
             var resultString = this.unixProcessCaller.CallProcess(ServiceDefaults.Lp, args);
@@ -146,17 +146,17 @@ public partial class CupsJobRedirector : IJobRedirector
     }
 
     [GeneratedRegex("job-uuid=[^\\s]*")]
-    private static partial Regex ArgsRegex1();
+    private static partial Regex JobUuidRegex();
 
     [GeneratedRegex("date-time-at-creation=[^\\s]*")]
-    private static partial Regex ArgsRegex2();
+    private static partial Regex DateTimeAtCreationRegex();
 
     [GeneratedRegex("date-time-at-processing=[^\\s]*")]
-    private static partial Regex ArgsRegex3();
+    private static partial Regex DateTimeAtProcessingRegex();
 
     [GeneratedRegex("time-at-creation=[^\\s]*")]
-    private static partial Regex ArgsRegex4();
+    private static partial Regex TimeAtCreationRegex();
 
     [GeneratedRegex("time-at-processing=[^\\s]*")]
-    private static partial Regex ArgsRegex5();
+    private static partial Regex TimeAtProcessingRegex();
 }

@@ -21,15 +21,15 @@ public partial class ConversionHelper(IFile file, IFileSystem fileSystem, IBilli
     private readonly IRecentlyProcessedJobs recentlyProcessedJobs = recentlyProcessedJobs;
 
     [GeneratedRegex("job-uuid=[^\\s]*")]
-    private static partial Regex ArgsRegex1();
+    private static partial Regex JobUuidRegex();
     [GeneratedRegex("date-time-at-creation=[^\\s]*")]
-    private static partial Regex ArgsRegex2();
+    private static partial Regex DateTimeAtCreationRegex();
     [GeneratedRegex("date-time-at-processing=[^\\s]*")]
-    private static partial Regex ArgsRegex3();
+    private static partial Regex DateTimeAtProcessingRegex();
     [GeneratedRegex("time-at-creation=[^\\s]*")]
-    private static partial Regex ArgsRegex4();
+    private static partial Regex TimeAtCreationRegex();
     [GeneratedRegex("time-at-processing=[^\\s]*")]
-    private static partial Regex ArgsRegex5();
+    private static partial Regex TimeAtProcessingRegex();
 
     /// <inheritdoc/>
     public string CreateTemporaryConversionFile(PrintJob job)
@@ -80,11 +80,11 @@ public partial class ConversionHelper(IFile file, IFileSystem fileSystem, IBilli
             string filePath = CreateTemporaryConversionFile(job);
 
             var args = string.IsNullOrWhiteSpace(job.ConvertedJobOptions) ? job.AdditionalOptions : job.ConvertedJobOptions;
-            args = ArgsRegex1().Replace(args, "");
-            args = ArgsRegex2().Replace(args, "");
-            args = ArgsRegex3().Replace(args, "");
-            args = ArgsRegex4().Replace(args, "");
-            args = ArgsRegex5().Replace(args, "");
+            args = JobUuidRegex().Replace(args, "");
+            args = DateTimeAtCreationRegex().Replace(args, "");
+            args = DateTimeAtProcessingRegex().Replace(args, "");
+            args = TimeAtCreationRegex().Replace(args, "");
+            args = TimeAtProcessingRegex().Replace(args, "");
             args = args.Replace("\"", "'");
             args += $" {ServiceDefaults.TORRELIOConvertedJob}={job.JobId}";
             args += " job-hold-until=indefinite";

@@ -76,11 +76,11 @@ namespace CalleNix.Domain.Features.Policies.Conversion
                 var options = string.IsNullOrWhiteSpace(job.ConvertedJobOptions)
                     ? job.AdditionalOptions
                     : job.ConvertedJobOptions;
-                options = ArgsRegex1().Replace(options, "");
-                options = ArgsRegex2().Replace(options, "");
-                options = ArgsRegex3().Replace(options, "");
-                options = ArgsRegex4().Replace(options, "");
-                options = ArgsRegex5().Replace(options, "");
+                options = JobUuidRegex().Replace(options, "");
+                options = DateTimeAtCreationRegex().Replace(options, "");
+                options = DateTimeAtProcessingRegex().Replace(options, "");
+                options = TimeAtCreationRegex().Replace(options, "");
+                options = TimeAtProcessingRegex().Replace(options, "");
                 //Always use single quotes
                 options = options.Replace("\"", "'");
                  //Add additional inf to newly built jobs by print agent to differentiate them
@@ -249,18 +249,18 @@ namespace CalleNix.Domain.Features.Policies.Conversion
         }
 
         [GeneratedRegex("job-uuid=[^\\s]*")]
-        private static partial Regex ArgsRegex1();
+        private static partial Regex JobUuidRegex();
 
         [GeneratedRegex("date-time-at-creation=[^\\s]*")]
-        private static partial Regex ArgsRegex2();
+        private static partial Regex DateTimeAtCreationRegex();
 
         [GeneratedRegex("date-time-at-processing=[^\\s]*")]
-        private static partial Regex ArgsRegex3();
+        private static partial Regex DateTimeAtProcessingRegex();
 
         [GeneratedRegex("time-at-creation=[^\\s]*")]
-        private static partial Regex ArgsRegex4();
+        private static partial Regex TimeAtCreationRegex();
 
         [GeneratedRegex("time-at-processing=[^\\s]*")]
-        private static partial Regex ArgsRegex5();
+        private static partial Regex TimeAtProcessingRegex();
     }
 }
