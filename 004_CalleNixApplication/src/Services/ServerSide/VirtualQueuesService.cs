@@ -50,12 +50,12 @@ public class VirtualQueuesService : IVirtualQueuesService
 
             // A failed result here means the name is already taken, so duplicate virtual queue
             // names are rejected before anything is stored.
-            var res1 = await virtualQueuesValidator.ValidateVirtualQueueExistence(input.VirtualQueueName, cToken);
+            var nameResult = await virtualQueuesValidator.ValidateVirtualQueueExistence(input.VirtualQueueName, cToken);
 
-            if (res1.IsFailed)
+            if (nameResult.IsFailed)
             {
-                ServerLog.Debug("There is already a virtual queue with this name: {0}", res1.GetError().ToString());
-                return FluentResults.Result.Fail(res1.Errors);
+                ServerLog.Debug("There is already a virtual queue with this name: {0}", nameResult.GetError().ToString());
+                return FluentResults.Result.Fail(nameResult.Errors);
             }
 
             VirtualQueueEntity virtualQueueEntity = new()
