@@ -35,7 +35,7 @@ public interface IAgentHttpClient
     Task<Result> UploadFile(VirtualQueuesPrintInput input, StreamPart stream, string serverUri, string token, CancellationToken cToken);
 
     /// <summary>
-    /// bypassSslValidatio skips certificate checks for this call.
+    /// bypassSslValidation skips certificate checks for this call.
     /// </summary>
-    Task<Result> AddMappedQueue(AddMappedQueueInput input, bool bypassSslValidatio, string serverUri, string token, CancellationToken cToken);
+    Task<Result> AddMappedQueue(AddMappedQueueInput input, bool bypassSslValidation, string serverUri, string token, CancellationToken cToken);
 }

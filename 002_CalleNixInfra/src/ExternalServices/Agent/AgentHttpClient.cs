@@ -281,7 +281,7 @@ public class AgentHttpClient : IAgentHttpClient
         }
     }
 
-    public async Task<Result> AddMappedQueue(AddMappedQueueInput input, bool bypassSslValidatio, string serverUri, string token, CancellationToken cToken)
+    public async Task<Result> AddMappedQueue(AddMappedQueueInput input, bool bypassSslValidation, string serverUri, string token, CancellationToken cToken)
     {
         try
         {
@@ -289,7 +289,7 @@ public class AgentHttpClient : IAgentHttpClient
             var httpClientSettings = new HttpClientSettings
             {
                 Address = url,
-                DisableCertificateValidation = bypassSslValidatio || agentSettings.CurrentValue.DisablePublicServerCertificateValidation,
+                DisableCertificateValidation = bypassSslValidation || agentSettings.CurrentValue.DisablePublicServerCertificateValidation,
                 EnableProxy = agentSettings.CurrentValue.EnableProxy,
             };
             var apiRes = await httpClientFactory
