@@ -148,13 +148,11 @@ public class WsdPortUtils : IWsdPortUtils
     private string GetAddressProp(SafeHDEVINFO deviceInfo, SP_DEVINFO_DATA infoData)
     {
         //https://learn.microsoft.com/pt-br/windows/win32/wsw/why-the-port-description-differs-from-the-ip-port-number-for-a-wsd-port
-        DEVPROPKEY aux;
         // Keys are tried in this fixed order and the first one that yields a non-blank address
         // wins.
         foreach (var address in new[] { this.address1PropKey, this.address2PropKey, this.address3PropKey })
         {
-            aux = address;
-            if (SetupDiGetDeviceProperty((HDEVINFO)deviceInfo, ref infoData, in aux, out var propValue) &&
+            if (SetupDiGetDeviceProperty((HDEVINFO)deviceInfo, ref infoData, in address, out var propValue) &&
                 propValue is string addressStr)
             {
                 // A URL value gives its host, a bare IP gives its canonical text, anything else
