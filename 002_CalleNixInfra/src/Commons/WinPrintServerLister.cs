@@ -1,4 +1,5 @@
 using CalleNix.Domain.ExternalServices.WinSpool;
+using CalleNix.Domain.Defaults;
 using CalleNix.Domain.Models;
 using Serilog;
 using CalleNix.Domain.ExternalServices.Agent;
@@ -81,7 +82,7 @@ namespace CalleNix.Infra.Commons
                 new()
                 {
                     Address = new Uri(
-                        $"{Uri.UriSchemeHttps}://127.0.0.1:{56571}"
+                        $"{Uri.UriSchemeHttps}://127.0.0.1:{ServiceDefaults.CalleNixPortHttps}"
                     ),
                     PlatformName = "Windows"
                 };
@@ -131,7 +132,7 @@ namespace CalleNix.Infra.Commons
                                 new()
                                 {
                                     Address = new Uri(
-                                        $"{Uri.UriSchemeHttps}://{split[2]}:{56571}"
+                                        $"{Uri.UriSchemeHttps}://{split[2]}:{ServiceDefaults.CalleNixPortHttps}"
                                     ),
                                     PlatformName = "Windows"
                                 };

@@ -150,7 +150,7 @@ public class LegacySettingsLoader : ILegacySettingsLoader
         }
 
         var rawAddres = ((string)dcsValue).Replace(" ", string.Empty);
-        var newValue = $"https://{rawAddres}:56569";
+        var newValue = $"https://{rawAddres}:{ServiceDefaults.TorrelioPrintHostPort}";
         if (Uri.IsWellFormedUriString(newValue, UriKind.RelativeOrAbsolute))
         {
             parameters.Add(new Parameter { Name = "HostAddress", Value = newValue });
@@ -210,7 +210,7 @@ public class LegacySettingsLoader : ILegacySettingsLoader
             if (legacySPReleasser != null && !string.IsNullOrWhiteSpace((string)legacySPReleasser))
             {
                 var rawAddres = ((string)legacySPReleasser).Replace(" ", string.Empty);
-                var newValue = $"https://{rawAddres}:56570";
+                var newValue = $"https://{rawAddres}:{ServiceDefaults.TorrelioPrintReleaserPort}";
                 if (Uri.IsWellFormedUriString(newValue, UriKind.RelativeOrAbsolute))
                 {
                     json["ReleaserAddress"] = newValue;

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Options;
 using CalleNix.Domain.Commons.Contexts;
 using CalleNix.Domain.Commons.Exceptions;
+using CalleNix.Domain.Defaults;
 using CalleNix.Domain.Legacy.Crypto;
 using CalleNix.Domain.Legacy.Models;
 using CalleNix.Domain.Models.Settings;
@@ -144,7 +145,7 @@ namespace CalleNix.Domain.Legacy.ExternalServices
         private HttpClientSettings GetHttpClientSettings(string hostAddress, bool useHttps = true)
         {
             string protocol = useHttps ? "https" : "http";
-            int port = useHttps ? 56571 : 56564;
+            int port = useHttps ? ServiceDefaults.CalleNixPortHttps : ServiceDefaults.CalleNixPortHttp;
             
             return new HttpClientSettings
             {
