@@ -121,13 +121,23 @@ public class AdminApiTests
         Assert.NotEmpty(queues!);
         var id = queues![0]!["id"]!.GetValue<string>();
 
-        Assert.Equal(HttpStatusCode.OK, (await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = id, Value = false })).StatusCode);
-        queues = await client.GetFromJsonAsync<JsonArray>($"{Admin}/print-queues");
-        Assert.False(queues!.First(q => q!["id"]!.GetValue<string>() == id)!["enableAccounting"]!.GetValue<bool>());
+        // A printer sync running meanwhile (started by the service or an earlier test's CupsChange)
+        // would write the queue back as it read it, so none runs until accounting is on again.
+        await CalleNix.Domain.Features.PrinterMonitoring.Sync.PrinterSyncSemaphore.Semaphore.WaitAsync();
+        try
+        {
+            Assert.Equal(HttpStatusCode.OK, (await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = id, Value = false })).StatusCode);
+            queues = await client.GetFromJsonAsync<JsonArray>($"{Admin}/print-queues");
+            Assert.False(queues!.First(q => q!["id"]!.GetValue<string>() == id)!["enableAccounting"]!.GetValue<bool>());
 
-        var unknown = await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = "999999", Value = true });
-        Assert.Equal(ErrorCodes.PrintQueueNotFound, await ErrorOf(unknown));
-        await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = id, Value = true });
+            var unknown = await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = "999999", Value = true });
+            Assert.Equal(ErrorCodes.PrintQueueNotFound, await ErrorOf(unknown));
+        }
+        finally
+        {
+            await client.PatchAsJsonAsync($"{Admin}/print-queues/enable-accounting", new { PrinterId = id, Value = true });
+            CalleNix.Domain.Features.PrinterMonitoring.Sync.PrinterSyncSemaphore.Semaphore.Release();
+        }
     }
 
     [Fact]
