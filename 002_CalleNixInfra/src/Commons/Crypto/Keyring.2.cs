@@ -16,6 +16,7 @@ public class Keyring : IKeyring
 
     private const int TAG_SIZE = 16;
     private const int KEY_SIZE = 32;
+    private const int NONCE_SIZE = 12;
 
     public Keyring(IFile file, IFileSystem fs, IChmod chmod)
     {
@@ -28,6 +29,9 @@ public class Keyring : IKeyring
     
     public string Decrypt(byte[] cipher)
     {
+        if (TryDecryptWithMessageNonce(cipher, out var plainBytes))
+            return Encoding.UTF8.GetString(plainBytes);
+
         int actualMsgLen = cipher.Length - TAG_SIZE;
 
         Span<byte> tag = new Span<byte>(cipher, 0, TAG_SIZE);
@@ -42,6 +46,9 @@ public class Keyring : IKeyring
     
     public byte[] DecryptBytes(byte[] cipher)
     {
+        if (TryDecryptWithMessageNonce(cipher, out var plainBytes))
+            return plainBytes;
+
         int actualMsgLen = cipher.Length - TAG_SIZE;
 
         Span<byte> tag = new Span<byte>(cipher, 0, TAG_SIZE);
@@ -58,26 +65,52 @@ public class Keyring : IKeyring
     {
         var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
         // Allocation of spaces for all write operation being done by span
-        var cipherText = new byte[plainTextBytes.Length + TAG_SIZE];
+        var cipherText = new byte[NONCE_SIZE + TAG_SIZE + plainTextBytes.Length];
 
-        Span<byte> tag = new Span<byte>(cipherText, 0, TAG_SIZE);  // Starting from byte 0, write 16 bytes
-        Span<byte> encryptedMessage = new Span<byte>(cipherText, TAG_SIZE, plainTextBytes.Length);  // Actual content
+        Span<byte> messageNonce = new Span<byte>(cipherText, 0, NONCE_SIZE);  // A new nonce for each message
+        RandomNumberGenerator.Fill(messageNonce);
+        Span<byte> tag = new Span<byte>(cipherText, NONCE_SIZE, TAG_SIZE);  // Then the 16 bytes of the tag
+        Span<byte> encryptedMessage = new Span<byte>(cipherText, NONCE_SIZE + TAG_SIZE, plainTextBytes.Length);  // Actual content
 
-        aes.Encrypt(nonce, plainTextBytes, encryptedMessage, tag);
+        aes.Encrypt(messageNonce, plainTextBytes, encryptedMessage, tag);
 
         return cipherText;
     }
     
     public byte[] EncryptBytes(byte[] bytes)
     {
-        var cipherText = new byte[bytes.Length + TAG_SIZE];
+        var cipherText = new byte[NONCE_SIZE + TAG_SIZE + bytes.Length];
 
-        Span<byte> tag = new Span<byte>(cipherText, 0, TAG_SIZE);  // Starting from byte 0, write 16 bytes
-        Span<byte> encryptedMessage = new Span<byte>(cipherText, TAG_SIZE, bytes.Length);  // Actual content
+        Span<byte> messageNonce = new Span<byte>(cipherText, 0, NONCE_SIZE);  // A new nonce for each message
+        RandomNumberGenerator.Fill(messageNonce);
+        Span<byte> tag = new Span<byte>(cipherText, NONCE_SIZE, TAG_SIZE);  // Then the 16 bytes of the tag
+        Span<byte> encryptedMessage = new Span<byte>(cipherText, NONCE_SIZE + TAG_SIZE, bytes.Length);  // Actual content
 
-        aes.Encrypt(nonce, bytes, encryptedMessage, tag);
+        aes.Encrypt(messageNonce, bytes, encryptedMessage, tag);
 
         return cipherText;
+    }
+
+    /// <summary>
+    /// Reads a message that carries its own nonce ahead of its tag. A message written before, under the
+    /// nonce of the nonce file, fails authentication here and is read as it was written.
+    /// </summary>
+    private bool TryDecryptWithMessageNonce(byte[] cipher, out byte[] decryptedBytes)
+    {
+        decryptedBytes = [];
+        if (cipher.Length < NONCE_SIZE + TAG_SIZE)
+            return false;
+
+        decryptedBytes = new byte[cipher.Length - NONCE_SIZE - TAG_SIZE];
+        try
+        {
+            aes.Decrypt(cipher.AsSpan(0, NONCE_SIZE), cipher.AsSpan(NONCE_SIZE + TAG_SIZE), cipher.AsSpan(NONCE_SIZE, TAG_SIZE), decryptedBytes);
+            return true;
+        }
+        catch (AuthenticationTagMismatchException)
+        {
+            return false;
+        }
     }
 
     public AesGcm GetAESKey()

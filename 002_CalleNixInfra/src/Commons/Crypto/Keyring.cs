@@ -16,6 +16,7 @@ public class Keyring : IKeyring
 
     private const int TAG_SIZE = 16;
     private const int KEY_SIZE = 32;
+    private const int NONCE_SIZE = 12;
     
     public Keyring(IFile file, IFileSystem fs, IChmod chmod)
     {
@@ -29,6 +30,9 @@ public class Keyring : IKeyring
 
     public string Decrypt(byte[] cipher)
     {
+        if (TryDecryptWithMessageNonce(cipher, out var plainBytes))
+            return Encoding.UTF8.GetString(plainBytes);
+
         int cipherLen = cipher.Length - TAG_SIZE;
 
         Span<byte> tag = new(cipher, 0, TAG_SIZE);
@@ -46,16 +50,40 @@ public class Keyring : IKeyring
         var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
 
         // Initialize byte array for cipher text
-        var cipherBytes = new byte[plainTextBytes.Length + TAG_SIZE];
+        var cipherBytes = new byte[NONCE_SIZE + TAG_SIZE + plainTextBytes.Length];
 
-        // Create spans for tag (auth tag) and ciphertext
-        Span<byte> tag = new(cipherBytes, 0, TAG_SIZE);
-        Span<byte> ciphertext = new(cipherBytes, TAG_SIZE, plainTextBytes.Length);
+        // Create spans for a new nonce of this message, tag (auth tag) and ciphertext
+        Span<byte> messageNonce = new(cipherBytes, 0, NONCE_SIZE);
+        RandomNumberGenerator.Fill(messageNonce);
+        Span<byte> tag = new(cipherBytes, NONCE_SIZE, TAG_SIZE);
+        Span<byte> ciphertext = new(cipherBytes, NONCE_SIZE + TAG_SIZE, plainTextBytes.Length);
 
         // Perform encryption
-        aes.Encrypt(nonce, plainTextBytes, ciphertext, tag, default);
+        aes.Encrypt(messageNonce, plainTextBytes, ciphertext, tag, default);
 
         return cipherBytes;
+    }
+
+    /// <summary>
+    /// Reads a message that carries its own nonce ahead of its tag. A message written before, under the
+    /// nonce of the nonce file, fails authentication here and is read as it was written.
+    /// </summary>
+    private bool TryDecryptWithMessageNonce(byte[] cipher, out byte[] plainTextBytes)
+    {
+        plainTextBytes = [];
+        if (cipher.Length < NONCE_SIZE + TAG_SIZE)
+            return false;
+
+        plainTextBytes = new byte[cipher.Length - NONCE_SIZE - TAG_SIZE];
+        try
+        {
+            aes.Decrypt(cipher.AsSpan(0, NONCE_SIZE), cipher.AsSpan(NONCE_SIZE + TAG_SIZE), cipher.AsSpan(NONCE_SIZE, TAG_SIZE), plainTextBytes, default);
+            return true;
+        }
+        catch (AuthenticationTagMismatchException)
+        {
+            return false;
+        }
     }
 
     public AesGcm GetAESKey()
