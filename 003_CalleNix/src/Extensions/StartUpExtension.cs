@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using CalleNix.Domain.Defaults;
+using CalleNix.Domain.Features.Settings;
 using CalleNix.Domain.Models.Settings;
 using Serilog;
 using System.Diagnostics.CodeAnalysis;
@@ -90,6 +91,11 @@ namespace CalleNix.Extensions
             {
                 return false;
             }
+
+            certSettings.DecryptCertificateSettings(new Infra.Commons.Crypto.Keyring(
+                new Infra.Commons.FileAdapter(),
+                new Infra.Commons.FileSystem(),
+                new Infra.Commons.Chmod(new Infra.Commons.RuntimeHelper())));
 
             if (ValidateCertificate(certSettings))
             {

@@ -150,5 +150,18 @@ namespace CalleNix.Domain.Features.Settings
                 Serilog.Log.Warning("Database credentials is not encrypted. Please use the Admin tool to encrypt your credentials");
             }
         }
+
+        public static void DecryptCertificateSettings(this CertificateSettings certSettings, IKeyring keyring)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(certSettings.CertificatePassword))
+                    certSettings.CertificatePassword = keyring.Decrypt(Convert.FromBase64String(certSettings.CertificatePassword));
+            }
+            catch
+            {
+                Serilog.Log.Warning("Certificate password is not encrypted. Please use the Admin tool to encrypt it");
+            }
+        }
     }
 }

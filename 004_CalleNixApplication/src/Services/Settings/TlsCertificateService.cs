@@ -2,6 +2,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using FluentResults;
 using CalleNix.Domain.Commons;
+using CalleNix.Domain.Commons.Crypto;
 using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.Commons.Services;
 using CalleNix.Domain.Defaults;
@@ -21,13 +22,15 @@ public class TlsCertificateService : ITlsCertificateService
         IFileSystem fileSystem,
         IFile file,
         IRuntimeHelper runtimeHelper,
-        IServiceManager serviceManager
+        IServiceManager serviceManager,
+        IKeyring keyring
     )
     {
         this.fileSystem = fileSystem;
         this.file = file;
         this.runtimeHelper = runtimeHelper;
         this.serviceManager = serviceManager;
+        this.keyring = keyring;
     }
 
     public Result ConfigureCertificate(CertificateSettings certSettings)
@@ -53,6 +56,10 @@ public class TlsCertificateService : ITlsCertificateService
                 certSettings.CertificatePassword,
                 X509KeyStorageFlags.PersistKeySet
             );
+
+            // The password is stored as Base64 of the keyring output, as the database password is.
+            if (certSettings.CertificatePassword is not null)
+                certSettings.CertificatePassword = Convert.ToBase64String(keyring.Encrypt(certSettings.CertificatePassword));
 
             var newCertSettings = JsonSerializer.Serialize(certSettings);
 
@@ -118,4 +125,5 @@ public class TlsCertificateService : ITlsCertificateService
     private readonly IFile file;
     private readonly IRuntimeHelper runtimeHelper;
     private readonly IServiceManager serviceManager;
+    private readonly IKeyring keyring;
 }
