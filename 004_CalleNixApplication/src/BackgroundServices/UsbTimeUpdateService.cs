@@ -24,12 +24,10 @@ namespace CalleNix.Application.BackgroundServices
             await Task.Delay(TimeSpan.FromMinutes(1), cToken);
             while (!cToken.IsCancellationRequested)
             {
-                // When the feature reports it cannot run, that minute is skipped and it is checked
+                // The feature checks CanExecute itself, which marks a new printer as synced, so it is
+                // not asked here first. When it cannot run, that minute is skipped and it is checked
                 // again on the next pass.
-                if (await usbMonitorFeature.CanExecute(cToken))
-                {
-                    await usbMonitorFeature.ExecuteFeature(cToken);
-                }
+                await usbMonitorFeature.ExecuteFeature(cToken);
                 await Task.Delay(TimeSpan.FromMinutes(1), cToken);
             }
             Log.Debug("UsbTimeUpdateService stopped");
