@@ -31,8 +31,8 @@ public class ContingencyJobsManager : IContingencyJobsManager
     public void LoadRedirectedJobInfo(PrintJob dest, PrintJob redirectedJob)
     {
         redirectedJob.PrinterInfo = dest.PrinterInfo; 
-        dest.PrinterInfo = redirectedJob.PrinterInfo;
-        dest.PrinterName = redirectedJob.PrinterName;
+        redirectedJob.JobId = dest.JobId;
+        redirectedJob.PrinterName = dest.PrinterName;
         ObjectCopier.CopyProperties(redirectedJob, dest);
     }
 
