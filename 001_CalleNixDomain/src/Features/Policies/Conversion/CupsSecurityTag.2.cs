@@ -77,7 +77,7 @@ namespace CalleNix.Domain.Features.Policies.Conversion
             // TagBorderOffset below 500 places the tag on the first side, with the offset as its
             // margin. At 500 or more it goes on the opposite side with margin offset minus 500.
             // For example, 520 gives a right or bottom margin of 20.
-            if (securityLocation == SecPosition.Invalid || securityLocation == SecPosition.Right)
+            if (securityLocation == SecPosition.Invalid || securityLocation == SecPosition.Left || securityLocation == SecPosition.Right)
             {
                 if (job.Settings.TagBorderOffset < 500)
                 {
