@@ -216,12 +216,10 @@ public class AgentHttpClient : IAgentHttpClient
             }
             return apiRes.Content;
         }
-        catch (HttpRequestException ex)
+        catch (Exception ex)
         {
             ServerLog.Error(ex, "GET /api/v1/virtual-queues/driver failed");
-            // Only this method catches HttpRequestException alone, so any other exception type
-            // here reaches the caller instead of becoming an error result.
-            if (ex.HttpRequestError == HttpRequestError.SecureConnectionError)
+            if (ex is HttpRequestException { HttpRequestError: HttpRequestError.SecureConnectionError })
             {
                 return GetError(ErrorCodes.InvalidServerSslCertificate);
             }
