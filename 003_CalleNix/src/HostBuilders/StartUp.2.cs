@@ -44,8 +44,8 @@ public class StartUp(IConfiguration configuration)
         app.UseAuthentication();
         app.UseRouting();
         app.UseAuthorization();
-        app.UseRateLimiter();
         app.UseForwardedHeaders();
+        app.UseRateLimiter();
 
         app.Use(LogMiddleware.Handle);
         // The CUPS-only filter is registered only when running on Windows.
