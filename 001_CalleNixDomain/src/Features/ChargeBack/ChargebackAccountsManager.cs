@@ -28,10 +28,9 @@ public class ChargebackAccountsManager : IChargebackAccountsManager
 
     public async Task<HostAccessAccounts> GetAccounts(CancellationToken cToken, bool forceSync = false)
     {
+        await semaphore.WaitAsync(cToken);
         try
         {
-            await semaphore.WaitAsync(cToken);
-
             if (forceSync || (DateTimeOffset.Now.Subtract(lastUpdate).TotalMinutes >= settings.CurrentValue.ProfileTimeUpdate))
             {               
                 var result = await DownloadAccounts(cToken);
