@@ -15,17 +15,22 @@ namespace CalleNix.Domain.Commons
         }
 
         /// <summary>
-        /// Without a popup user the domain comes from this machine; with one, it comes from what
-        /// the popup user reported.
+        /// Without a popup user the domain comes from this machine, unless the user station has set
+        /// it for a virtual queue job; with one, it comes from what the popup user reported.
         /// </summary>
         public void FillDomainInfo(PrintJob job)
         {
             if (job.PopupUser == null)
             {
                 var adDomain = activeDirectoryAdapter.GetComputerDomain();   
-                // The AD domain is used only on Windows and only when non-empty. Otherwise the
-                // machine name is recorded as a local domain.
-                if (runtimeHelper.IsOSPlatform(OSPlatform.Windows) && !string.IsNullOrEmpty(adDomain))
+                // For a virtual queue job the user station has set the domain, so only its type is
+                // set. Otherwise the AD domain is used only on Windows and only when non-empty, and
+                // the machine name is recorded as a local domain.
+                if (job.IsVirtualQueueJob)
+                {
+                    job.UserInfo.DomainType = DomainType.Network;
+                }
+                else if (runtimeHelper.IsOSPlatform(OSPlatform.Windows) && !string.IsNullOrEmpty(adDomain))
                 {
                     job.UserInfo.Domain = adDomain;
                     job.UserInfo.DomainType = DomainType.Network;
