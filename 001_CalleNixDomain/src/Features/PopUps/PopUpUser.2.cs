@@ -38,7 +38,7 @@ public class PopUpUser : IPopUpUser
 
     /// <summary>
     /// Sends input to the desktop client and waits for its reply. Empty replies and any action
-    /// other than Accept or Retain become UserCanceledException.
+    /// other than Ok or Retain become UserCanceledException.
     /// </summary>
     public async Task<PopUpResult> CallPopUp<T>(T input, TimeSpan popUpExpiration, bool sensitiveData, CancellationToken cToken)
     {
