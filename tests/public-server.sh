@@ -6,6 +6,7 @@
 #   tests/public-server.sh up     # as root: starts it and makes it a public server; prints its address
 #   tests/public-server.sh down   # stops every process in the namespace and removes the namespaces
 #   tests/public-server.sh token  # prints an Admin token of its admin API (https://10.200.16.2:6571/api/v1/...)
+#   tests/public-server.sh curl ARGS...  # curl on the public server's own machine (in the namespaces)
 #
 # In the namespaces (network namespace callenix-pub, veth pair 10.200.16.1/30 on this side,
 # 10.200.16.2/30 inside; traffic only there and to loopback):
@@ -176,5 +177,6 @@ case ${1:-} in
   up) up ;;
   down) down ;;
   token) token ;;
+  curl) shift; in_ns curl "$@" ;;
   *) echo "usage: $0 up|down|token" >&2; exit 2 ;;
 esac

@@ -5,8 +5,10 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using CalleNix.Domain.Commons.Crypto;
 using CalleNix.Domain.Commons.Exceptions;
 using CalleNix.Domain.Defaults;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using static CalleNix.Tests.Service.Waiting;
 
@@ -22,8 +24,11 @@ public class AdminApiTests
     private static readonly string Admin = $"https://127.0.0.1:{ServiceDefaults.CalleNixAdminPortHttps}/api/v1/admin";
     private readonly HttpClient client = new(new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, _, _, _) => true });
 
-    public AdminApiTests()
+    private readonly RunningService service;
+
+    public AdminApiTests(RunningService service)
     {
+        this.service = service;
         var secret = Uri.EscapeDataString(File.ReadAllText(ServiceDefaults.JwtSecretPath).Trim());
         var token = client.PostAsync($"{Admin}/token?secret={secret}", null).Result.Content.ReadAsStringAsync().Result;
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
@@ -86,6 +91,7 @@ public class AdminApiTests
 
         Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"{Admin}/cert-settings", new { CertificatePath = pfx, CertificatePassword = "pfxpass" })).StatusCode);
         Assert.Contains(pfx, File.ReadAllText(ServiceDefaults.CertificateSettingsJsonPath));
+        Assert.DoesNotContain("pfxpass", File.ReadAllText(ServiceDefaults.CertificateSettingsJsonPath));
         // The settings are reloaded from the file a moment after it is written.
         var shown = await client.GetFromJsonAsync<JsonElement>($"{Admin}/cert-settings");
         for (var i = 0; i < 20 && shown.GetProperty("certificatePath").GetString() != pfx; i++)
@@ -112,6 +118,15 @@ public class AdminApiTests
         var stored = JsonNode.Parse(File.ReadAllText(ServiceDefaults.DatabaseSettingsJsonPath))!;
         Assert.Equal("127.0.0.1", stored["Host"]!.GetValue<string>());
         Assert.NotEqual("postgres", stored["Password"]!.GetValue<string>());
+
+        // Each store is encrypted under a nonce of its own, and what was stored under the nonce file is still read.
+        Assert.Equal(HttpStatusCode.OK, (await client.PutAsJsonAsync($"{Admin}/database-settings", good)).StatusCode);
+        var storedAgain = JsonNode.Parse(File.ReadAllText(ServiceDefaults.DatabaseSettingsJsonPath))!;
+        Assert.NotEqual(stored["Password"]!.GetValue<string>(), storedAgain["Password"]!.GetValue<string>());
+        var keyring = service.Host.Services.GetRequiredService<IKeyring>();
+        var storedBefore = new byte[16 + "postgres".Length];
+        keyring.GetAESKey().Encrypt(keyring.GetNonce(), "postgres"u8, storedBefore.AsSpan(16), storedBefore.AsSpan(0, 16));
+        Assert.Equal("postgres", keyring.Decrypt(storedBefore));
     }
 
     [Fact]

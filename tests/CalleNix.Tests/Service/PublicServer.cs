@@ -39,6 +39,18 @@ public static class PublicServer
         return Client(token, AdminApi);
     }
 
+    /// <summary>The lines curl writes when run with these arguments on the public server's own machine.</summary>
+    public static string[] CurlOnServerMachine(IEnumerable<string> args)
+    {
+        var start = new ProcessStartInfo("bash") { RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var arg in new[] { $"{RunningService.RepoRoot}/tests/public-server.sh", "curl" }.Concat(args))
+            start.ArgumentList.Add(arg);
+        using var process = Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+    }
+
     public static async Task<Guid> CreateVirtualQueue(HttpClient admin, string name)
     {
         var created = await admin.PostAsJsonAsync("virtual-queues", new { VirtualQueueName = name, RealQueueName = "testq" });

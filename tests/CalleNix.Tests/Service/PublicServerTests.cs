@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using CalleNix.Domain.Commons.Exceptions;
+using CalleNix.Domain.Defaults;
 using Xunit;
 using static CalleNix.Tests.Service.PublicServer;
 
@@ -57,6 +58,13 @@ public class PublicServerTests
         var (queue, queueToken, _, station) = await RegisteredStation();
         Assert.Equal("UserStation", new JwtSecurityToken(station.DefaultRequestHeaders.Authorization!.Parameter).Claims.First(c => c.Type.EndsWith("role")).Value);
         Assert.Equal("Driverless CUPS Printing", await Client(queueToken).GetStringAsync("driver"));
+        // Behind a reverse proxy on the server's machine, each client it forwards has a rate-limit window of its own.
+        var driver = $"https://127.0.0.1:{ServiceDefaults.CalleNixPublicPortHttps}/api/v1/virtual-queues/driver";
+        string[] Driver(string forwardedFor, int times) => CurlOnServerMachine(
+            new[] { "-sk", "-w", "%{http_code}\n", "-H", $"Authorization: Bearer {queueToken}", "-H", $"X-Forwarded-For: {forwardedFor}" }
+                .Concat(Enumerable.Range(0, times).SelectMany(_ => new[] { "-o", "/dev/null", driver })));
+        Assert.Equal("429", Driver("198.51.100.7", DefaultSettings.RateLimitMaxRequestsPerIp + 1).Last());
+        Assert.Equal(["200"], Driver("203.0.113.9", 1));
 
         var pdf = await File.ReadAllBytesAsync(CupsPrintJobTests.MakePdf());
         var before = OutputSize();
