@@ -10,8 +10,10 @@ using CalleNix.Domain.Commons.Validators;
 using CalleNix.Domain.Defaults;
 using CalleNix.Domain.Features.JobProcessing;
 using CalleNix.Domain.Features.JobProcessing.Cups;
+using CalleNix.Domain.Features.Policies.Conversion;
 using CalleNix.Domain.Features.PrintJobBilling;
 using CalleNix.Domain.Models;
+using CalleNix.Domain.Models.ParserModels;
 using CalleNix.Domain.Models.ReleaserModels;
 using CalleNix.Domain.Models.Settings;
 using Microsoft.Extensions.DependencyInjection;
@@ -235,6 +237,16 @@ public class PdfJobTests(RunningService service)
         {
             await SetAgentSetting("ForceSecurity", false);
         }
+
+        // A tag on the left border runs along the side edge: its words are taller than wide.
+        var side = new PrintJob { UserInfo = { Name = "dave" }, PdfDocument = new Aspose.Pdf.Document(MakeColorPdf()),
+            StampLogon = new() { Border = SecPosition.Left, StampLogonText = "Printed by [LOGON]", FontSize = 10 } };
+        Assert.True(service.Host.Services.GetRequiredService<ISecurityTag>().ApplySecurityTag(side));
+        var stamped = Path.Combine(Path.GetTempPath(), $"stamped-{Guid.NewGuid():N}.pdf");
+        side.PdfDocument.Save(stamped);
+        var box = Regex.Match(Run("pdftotext", $"-bbox -f 1 -l 1 {stamped} -"),
+            @"xMin=""([\d.]+)"" yMin=""([\d.]+)"" xMax=""([\d.]+)"" yMax=""([\d.]+)"">dave<").Groups;
+        Assert.True(double.Parse(box[4].Value) - double.Parse(box[2].Value) > double.Parse(box[3].Value) - double.Parse(box[1].Value));
     }
 
     [Fact]
