@@ -125,8 +125,12 @@ public class AdminApiTests
         Assert.NotEqual(stored["Password"]!.GetValue<string>(), storedAgain["Password"]!.GetValue<string>());
         var keyring = service.Host.Services.GetRequiredService<IKeyring>();
         var storedBefore = new byte[16 + "postgres".Length];
-        keyring.GetAESKey().Encrypt(keyring.GetNonce(), "postgres"u8, storedBefore.AsSpan(16), storedBefore.AsSpan(0, 16));
+        lock (keyring.GetAESKey())
+            keyring.GetAESKey().Encrypt(keyring.GetNonce(), "postgres"u8, storedBefore.AsSpan(16), storedBefore.AsSpan(0, 16));
         Assert.Equal("postgres", keyring.Decrypt(storedBefore));
+
+        // The service's one keyring is used by jobs and background services at once.
+        Parallel.For(0, 4, _ => { for (var i = 0; i < 5000; i++) Assert.Equal("postgres", keyring.Decrypt(keyring.Encrypt("postgres"))); });
     }
 
     [Fact]

@@ -11,6 +11,7 @@ public class Keyring : IKeyring
     private readonly IFile file;
     private readonly IFileSystem fs;
     private readonly IChmod chmod;
+    // One keyring serves the whole service, and AesGcm is not safe for concurrent use: each use holds its lock.
     private readonly AesGcm aes;
     private readonly byte[] nonce;
 
@@ -39,7 +40,7 @@ public class Keyring : IKeyring
 
         byte[] decryptedBytes = new byte[actualMsgLen];
 
-        aes.Decrypt(nonce, encryptedMessage, tag, decryptedBytes);
+        lock (aes) aes.Decrypt(nonce, encryptedMessage, tag, decryptedBytes);
 
         return Encoding.UTF8.GetString(decryptedBytes);
     }
@@ -56,7 +57,7 @@ public class Keyring : IKeyring
 
         byte[] decryptedBytes = new byte[actualMsgLen];
 
-        aes.Decrypt(nonce, encryptedMessage, tag, decryptedBytes);
+        lock (aes) aes.Decrypt(nonce, encryptedMessage, tag, decryptedBytes);
 
         return decryptedBytes;
     }
@@ -72,7 +73,7 @@ public class Keyring : IKeyring
         Span<byte> tag = new Span<byte>(cipherText, NONCE_SIZE, TAG_SIZE);  // Then the 16 bytes of the tag
         Span<byte> encryptedMessage = new Span<byte>(cipherText, NONCE_SIZE + TAG_SIZE, plainTextBytes.Length);  // Actual content
 
-        aes.Encrypt(messageNonce, plainTextBytes, encryptedMessage, tag);
+        lock (aes) aes.Encrypt(messageNonce, plainTextBytes, encryptedMessage, tag);
 
         return cipherText;
     }
@@ -86,7 +87,7 @@ public class Keyring : IKeyring
         Span<byte> tag = new Span<byte>(cipherText, NONCE_SIZE, TAG_SIZE);  // Then the 16 bytes of the tag
         Span<byte> encryptedMessage = new Span<byte>(cipherText, NONCE_SIZE + TAG_SIZE, bytes.Length);  // Actual content
 
-        aes.Encrypt(messageNonce, bytes, encryptedMessage, tag);
+        lock (aes) aes.Encrypt(messageNonce, bytes, encryptedMessage, tag);
 
         return cipherText;
     }
@@ -104,7 +105,7 @@ public class Keyring : IKeyring
         decryptedBytes = new byte[cipher.Length - NONCE_SIZE - TAG_SIZE];
         try
         {
-            aes.Decrypt(cipher.AsSpan(0, NONCE_SIZE), cipher.AsSpan(NONCE_SIZE + TAG_SIZE), cipher.AsSpan(NONCE_SIZE, TAG_SIZE), decryptedBytes);
+            lock (aes) aes.Decrypt(cipher.AsSpan(0, NONCE_SIZE), cipher.AsSpan(NONCE_SIZE + TAG_SIZE), cipher.AsSpan(NONCE_SIZE, TAG_SIZE), decryptedBytes);
             return true;
         }
         catch (AuthenticationTagMismatchException)
