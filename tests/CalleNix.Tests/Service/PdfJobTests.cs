@@ -12,6 +12,7 @@ using CalleNix.Domain.Features.JobProcessing;
 using CalleNix.Domain.Features.JobProcessing.Cups;
 using CalleNix.Domain.Features.Policies.Conversion;
 using CalleNix.Domain.Features.PrintJobBilling;
+using CalleNix.Domain.Features.PrinterMonitoring;
 using CalleNix.Domain.Models;
 using CalleNix.Domain.Models.ParserModels;
 using CalleNix.Domain.Models.ReleaserModels;
@@ -121,13 +122,18 @@ public class PdfJobTests(RunningService service)
         Assert.True(await Eventually(() => (bool)typeof(AgentSettings).GetProperty(key)!.GetValue(settings.CurrentValue)! == value, 10));
     }
 
-    /// <summary>Local secure print on for the queue and in the tool settings, through the admin API.</summary>
+    /// <summary>
+    /// Local secure print on for the queue and in the tool settings, through the admin API, once the service
+    /// holds the queue with the address of its routed device (a job is held only on a network printer).
+    /// </summary>
     private async Task EnableSecurePrint(bool enable)
     {
         using var admin = await AdminClient();
         JsonNode? queue = null;
+        var printers = service.Host.Services.GetRequiredService<IPrintersCache>();
         Assert.True(await Eventually(() => (queue = admin.GetFromJsonAsync<JsonArray>("print-queues").Result!
-            .FirstOrDefault(q => q!["name"]!.GetValue<string>() == Queue)) != null, 30));
+            .FirstOrDefault(q => q!["name"]!.GetValue<string>() == Queue)) != null
+            && printers.GetCacheByName(Queue, out var printer) && printer!.HasNetworkPort, 30));
         await admin.PatchAsJsonAsync("print-queues/enable-secure-print", new { PrinterId = queue["id"]!.GetValue<string>(), Value = true });
         var toolSettings = (await admin.GetFromJsonAsync<JsonObject>("tool-settings"))!;
         toolSettings["enableSecurePrint"] = enable;
