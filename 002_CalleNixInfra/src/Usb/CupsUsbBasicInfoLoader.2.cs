@@ -72,6 +72,6 @@ public partial class CupsUsbBasicInfoLoader : ICupsUsbBasicInfoLoader
         return false;
     }
 
-    [GeneratedRegex("serial=(.*)", RegexOptions.ECMAScript | RegexOptions.IgnoreCase, "en-US")]
+    [GeneratedRegex("serial=([^&]*)", RegexOptions.ECMAScript | RegexOptions.IgnoreCase, "en-US")]
     private static partial Regex SerialRegex();
 }

@@ -62,6 +62,6 @@ public partial class CupsUsbBasicInfoLoader : ICupsUsbBasicInfoLoader
         return false;
     }
 
-    [GeneratedRegex("serial=(.*)", RegexOptions.IgnoreCase | RegexOptions.ECMAScript, "en-US")]
+    [GeneratedRegex("serial=([^&]*)", RegexOptions.IgnoreCase | RegexOptions.ECMAScript, "en-US")]
     private static partial Regex SerialRegex();
 }

@@ -1,5 +1,7 @@
 using CalleNix.Domain.Commons;
+using CalleNix.Domain.Features.UsbMonitor;
 using CalleNix.Infra.ExternalServices.CUPS;
+using CalleNix.Infra.Usb;
 using Xunit;
 
 namespace CalleNix.Tests.Infra;
@@ -24,5 +26,14 @@ public class CupsPrintersParserTests
         Assert.Equal("torrelio://192.168.0.20:9100/", printers[0].DeviceUri!.ToString());
         Assert.Equal("usb", printers[1].DeviceUri!.Scheme);
         Assert.StartsWith("toinstall", printers[1].DeviceUri!.Host);
+    }
+
+    [Fact]
+    public void UsbQueueSerialEndsWhereTheNextUriOptionBegins()
+    {
+        var loader = new CupsUsbBasicInfoLoader(new UsbPrivateInfoResolver());
+
+        Assert.True(loader.LoadFromUri(new Uri("torrelio://usb/HP/LaserJet%20M404%20series?serial=PHB123&interface=1"), out var manufacturer, out var model, out var serial));
+        Assert.Equal(("hp", "laserjet m404", "phb123"), (manufacturer, model, serial));
     }
 }
